@@ -28,10 +28,8 @@ namespace TorteBex.General
             // column (5), keeping numbers such as leading-zero mobiles as text.
             this.mExcelView.setColFormatText(this.mCol);
             this.mExcelView.setCellValue(this.mRow, this.mCol++, "Mobile");
-            this.mExcelView.setCellValue(this.mRow, this.mCol++, "Visits");
-            // Set before the increment, so mCol is 7 here and the centring applies to the
-            // Nationality column, not Visits.
             this.mExcelView.setColAlignment(this.mCol, HorizontalAlignment.Center);
+            this.mExcelView.setCellValue(this.mRow, this.mCol++, "Visits");
             this.mExcelView.setCellValue(this.mRow, this.mCol++, "Nationality");
             this.mExcelView.setCellValue(this.mRow, this.mCol++, "Province");
             this.mExcelView.setCellValue(this.mRow, this.mCol++, "City/Town");

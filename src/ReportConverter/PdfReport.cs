@@ -1,4 +1,5 @@
 using GarletorUtils;
+using System.IO;
 
 namespace TorteBex.ReportConverter
 {
@@ -7,11 +8,15 @@ namespace TorteBex.ReportConverter
         private Report mReport;
 
         /// <summary>
-        /// Always returns an empty array. No PDF content is produced.
+        /// The report as the bytes of a PDF file.
         /// </summary>
         public byte[] GetBytes()
         {
-            return new byte[0];
+            using (MemoryStream stream = new MemoryStream())
+            {
+                mDocument.Save(stream);
+                return stream.ToArray();
+            }
         }
     }
 }

@@ -1,0 +1,16 @@
+namespace GarletorUtils.Enums
+{
+    /// <summary>
+    /// The kind of a product type, as the ProductTypeType column holds it.
+    /// </summary>
+    public enum ProductTypeTypes
+    {
+        Accommodation = 0,
+        Conference = 2,
+        Extras,
+        VenueGeneral,
+        Standard,
+        HotelExtras,
+        ConferenceRoom
+    }
+}
