@@ -104,17 +104,27 @@ namespace TorteBex
 
         public void setCellValue(int pRow, int pCol, int pValue)
         {
-            mSheet.Cell(pRow, pCol).Value = pValue;
+            setValue(pRow, pCol, pValue, pValue.ToString());
         }
 
         public void setCellValue(int pRow, int pCol, decimal pValue)
         {
-            mSheet.Cell(pRow, pCol).Value = pValue;
+            setValue(pRow, pCol, pValue, pValue.ToString());
         }
 
         public void setCellValue(int pRow, int pCol, DateTime pValue)
         {
-            mSheet.Cell(pRow, pCol).Value = pValue;
+            setValue(pRow, pCol, pValue, pValue.ToString());
+        }
+
+        /// <summary>
+        /// A cell in text format takes the value's text, as it does when the value is typed in;
+        /// any other cell takes the value itself.
+        /// </summary>
+        private void setValue(int pRow, int pCol, XLCellValue pValue, string pText)
+        {
+            IXLCell cell = mSheet.Cell(pRow, pCol);
+            cell.Value = cell.Style.NumberFormat.Format == "@" ? pText : pValue;
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System.Drawing;
 namespace SBase
 {
     /// <summary>
-    /// Shared helpers: logging and colour text.
+    /// Shared helpers: values read from SQL, logging and colour text.
     /// </summary>
     public static class Utils
     {
@@ -13,6 +13,61 @@ namespace SBase
         {
             Hotel
         }
+
+        #region SQL values
+        /// <summary>
+        /// The value's text, untrimmed; "" for NULL.
+        /// </summary>
+        public static string SQLObjectGetString(object pValue)
+        {
+            return isNull(pValue) ? "" : Convert.ToString(pValue);
+        }
+
+        /// <summary>
+        /// The value as an id; -1 for NULL.
+        /// </summary>
+        public static int SQLObjectGetId(object pValue)
+        {
+            return isNull(pValue) ? -1 : Convert.ToInt32(pValue);
+        }
+
+        /// <summary>
+        /// The value as a date; DateTime.MinValue for NULL.
+        /// </summary>
+        public static DateTime SQLObjectGetDateTime(object pValue)
+        {
+            return isNull(pValue) ? DateTime.MinValue : Convert.ToDateTime(pValue);
+        }
+
+        /// <summary>
+        /// The value as a decimal; 0 for NULL.
+        /// </summary>
+        public static decimal SQLObjectGetDecimal(object pValue)
+        {
+            return isNull(pValue) ? 0 : Convert.ToDecimal(pValue);
+        }
+
+        /// <summary>
+        /// The value as a boolean; false for NULL.
+        /// </summary>
+        public static bool SQLGetObjectBoolean(object pValue)
+        {
+            return !isNull(pValue) && Convert.ToBoolean(pValue);
+        }
+
+        /// <summary>
+        /// The value as a double; 0 for NULL.
+        /// </summary>
+        public static double SQLGetDouble(object pValue)
+        {
+            return isNull(pValue) ? 0 : Convert.ToDouble(pValue);
+        }
+
+        private static bool isNull(object pValue)
+        {
+            return pValue == null || pValue == DBNull.Value;
+        }
+        #endregion
 
         /// <summary>
         /// Writes the exception to the trace log; nothing is thrown.
