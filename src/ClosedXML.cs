@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using ClosedXML.Excel;
+using GarletorUtils;
 
 namespace TorteBex
 {
@@ -160,7 +161,8 @@ namespace TorteBex
         /// </summary>
         public string getCurrencyFormat()
         {
-            return "\"" + GarletorUtils.GarletorCache.ActiveVenue.CurrencySymbol + "\" #,##0.00;\"" + GarletorUtils.GarletorCache.ActiveVenue.CurrencySymbol + "\" -#,##0.00";
+            string symbol = "\"" + GarletorCache.ActiveVenue.CurrencySymbol + "\" ";
+            return symbol + "#,##0.00;" + symbol + "-#,##0.00";
         }
 
         public void setColFormat(int pCol, string pFormat)
