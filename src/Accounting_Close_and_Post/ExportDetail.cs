@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DomainObjects;
 using GarletorUtils;
 using DatabaseHandlers;
-using Base;
 
 namespace TorteBex.Accounting_Close_and_Post
 {
