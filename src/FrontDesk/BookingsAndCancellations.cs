@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using System.Drawing;
-using ClosedXML_Report;
 
 using DatabaseHandlers;
 using GarletorUtils.Structs;
 using SBase;
-using TorteBex.Base;
 using GarletorUtils;
 
 namespace TorteBex.FrontDesk

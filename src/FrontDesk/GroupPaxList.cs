@@ -3,7 +3,6 @@
 /// </summary>
 using GarletorUtils;
 using GarletorUtils.Structs;
-using GarletorUtils.GarletorBilling;
 using DatabaseHandlers;
 using SBase;
 

@@ -8,7 +8,6 @@ using GarletorUtils.Structs;
 using System.Windows.Forms;
 using System.Data;
 using DatabaseHandlers;
-using GarletorUtils.GarletorBilling;
 namespace TorteBex.FrontDesk
 {
     #region Class HouseKeepingSummarised
@@ -55,14 +54,15 @@ namespace TorteBex.FrontDesk
 
             mExcelView = new ClosedXML("Sumarised Housekeeping");
 
-            mRow = 1; mCol = 1;
+            mRow = 1; mCol = 2;
             mExcelView.setColWidth(1, 20);
             mExcelView.setRowFontBold(mRow);
 
             if (respUsers != null)
             {
-                // Writes the user name headings from column 1 in the same order as respUsers;
-                // printHouseKeepingSum fills columns in that same order.
+                // Writes the user name headings from column 2, beside the section labels of column
+                // 1, in the same order as respUsers; printHouseKeepingSum fills columns in that
+                // same order.
                 for (int i = 0; i < respUsers.Length; i++)
                 {
                     if (respUsers[i] > 0)

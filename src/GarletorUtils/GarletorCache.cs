@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using GarletorUtils.Enums;
+
 namespace GarletorUtils
 {
     /// <summary>
@@ -6,6 +9,13 @@ namespace GarletorUtils
     public static class GarletorCache
     {
         public static GarletorVenue ActiveVenue { get; set; }
+        public static List<GarletorUser> Users { get; set; }
+
+        /// <summary>
+        /// The venue's products, in display order.
+        /// </summary>
+        public static List<SdhProduct> Products { get; set; }
+        public static List<SdhProductType> ProductTypes { get; set; }
 
         /// <summary>
         /// The database that holds the tables shared between venues; empty when they sit in the
@@ -19,6 +29,25 @@ namespace GarletorUtils
         public static string GetSharedTableName(string pTableName)
         {
             return string.IsNullOrEmpty(SharedDatabaseName) ? pTableName : SharedDatabaseName + ".dbo." + pTableName;
+        }
+
+        /// <summary>
+        /// "First Last" of the cached user; "" for a user not in the cache.
+        /// </summary>
+        public static string UserDisplayName(int pUserID)
+        {
+            GarletorUser user = Users == null ? null : Users.Find(u => u.UserID == pUserID);
+            return user == null ? "" : (user.FirstName + " " + user.LastName).Trim();
+        }
+
+        /// <summary>
+        /// True when the product's type is an accommodation type.
+        /// </summary>
+        public static bool IsAccommodation(int pProductID)
+        {
+            SdhProduct product = Products == null ? null : Products.Find(p => p.ProductID == pProductID);
+            SdhProductType type = product == null || ProductTypes == null ? null : ProductTypes.Find(t => t.ProductTypeID == product.ProductTypeID);
+            return type != null && type.ProductTypeType == ProductTypeTypes.Accommodation;
         }
     }
 }

@@ -1,3 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using DatabaseHandlers;
+using GarletorUtils.Structs;
+using SBase;
+using TorteBex;
+
 namespace GarletorUtils
 {
     /// <summary>
@@ -5,7 +13,41 @@ namespace GarletorUtils
     /// </summary>
     public class GarletorVenue
     {
+        public int VenueID { get; set; }
         public string Name { get; set; }
         public string CurrencySymbol { get; set; }
+
+        /// <summary>
+        /// The number of active reservations on each product of GarletorCache.Products, in that
+        /// order, that overlap pStart to pEnd; 0 means the product is free.
+        /// </summary>
+        public List<int> CountReservationsOnAllProducts(DateTime pStart, DateTime pEnd, string pArg3, string pArg4, int pArg5)
+        {
+            List<DBParam> mParams = new List<DBParam>();
+            mParams.Add(new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = VenueID });
+            mParams.Add(new DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStart });
+            mParams.Add(new DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEnd });
+            DataTable mTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(
+                "SELECT ProductID, COUNT(ReservationID) FROM SdReservations WITH (NOLOCK)" +
+                " WHERE VenueID = @VenueID AND IsActive = " + DatabaseHandler.SQLBoolean(true) +
+                " AND NoShow = " + DatabaseHandler.SQLBoolean(false) +
+                " AND DateArrival < @End AND DateDepart > @Start GROUP BY ProductID", mParams));
+
+            Dictionary<int, int> mCounts = new Dictionary<int, int>();
+            if (mTable != null)
+            {
+                foreach (DataRow mRow in mTable.Rows)
+                {
+                    mCounts[Utils.SQLObjectGetId(mRow[0])] = Utils.SQLObjectGetId(mRow[1]);
+                }
+            }
+            List<int> mResult = new List<int>();
+            foreach (SdhProduct mProduct in GarletorCache.Products)
+            {
+                int mCount;
+                mResult.Add(mCounts.TryGetValue(mProduct.ProductID, out mCount) ? mCount : 0);
+            }
+            return mResult;
+        }
     }
 }
