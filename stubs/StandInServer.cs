@@ -58,7 +58,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Keeps the command and returns its result sets; one empty result when nothing matches.
+        /// Keeps the command and returns its result sets; when nothing matches, one result set with
+        /// a column and no rows, as a SELECT that finds nothing gives.
         /// </summary>
         internal static DataTableReader Execute(StandInCommand pCommand)
         {
@@ -68,7 +69,9 @@ namespace SqlServerStandIn
                 List<Answered> matches = mAnswers.Where(a => pCommand.CommandText.Contains(a.TextPart)).ToList();
                 if (matches.Count == 0)
                 {
-                    return new DataTableReader(new DataTable());
+                    DataTable empty = new DataTable();
+                    empty.Columns.Add("Column1");
+                    return new DataTableReader(empty);
                 }
                 if (matches.Count > 1)
                 {

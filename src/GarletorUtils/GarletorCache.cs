@@ -16,6 +16,7 @@ namespace GarletorUtils
         /// </summary>
         public static List<SdhProduct> Products { get; set; }
         public static List<SdhProductType> ProductTypes { get; set; }
+        public static List<GarletorPaymentType> PaymentTypes { get; set; }
 
         /// <summary>
         /// The database that holds the tables shared between venues; empty when they sit in the
@@ -48,6 +49,11 @@ namespace GarletorUtils
             SdhProduct product = Products == null ? null : Products.Find(p => p.ProductID == pProductID);
             SdhProductType type = product == null || ProductTypes == null ? null : ProductTypes.Find(t => t.ProductTypeID == product.ProductTypeID);
             return type != null && type.ProductTypeType == ProductTypeTypes.Accommodation;
+        }
+    
+        public static bool ListIsNullOrEmpty<T>(List<T> pList)
+        {
+            return pList == null || pList.Count == 0;
         }
     }
 }

@@ -34,12 +34,9 @@ namespace GarletorUtils
                 " AND DateArrival < @End AND DateDepart > @Start GROUP BY ProductID", mParams));
 
             Dictionary<int, int> mCounts = new Dictionary<int, int>();
-            if (mTable != null)
+            foreach (DataRow mRow in mTable.Rows)
             {
-                foreach (DataRow mRow in mTable.Rows)
-                {
-                    mCounts[Utils.SQLObjectGetId(mRow[0])] = Utils.SQLObjectGetId(mRow[1]);
-                }
+                mCounts[Utils.SQLObjectGetId(mRow[0])] = Utils.SQLObjectGetId(mRow[1]);
             }
             List<int> mResult = new List<int>();
             foreach (SdhProduct mProduct in GarletorCache.Products)
