@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using ClosedXML.Excel;
@@ -87,15 +88,21 @@ namespace TorteBex
 
         #region Values and formulas
         /// <summary>
-        /// Writes text. A leading apostrophe marks the rest as text, as it does when typed into a sheet.
+        /// Writes text as it is typed into a sheet: a number such as "12.50" becomes a number unless
+        /// the cell is formatted as text, and a leading apostrophe marks the rest as text.
         /// </summary>
         public void setCellValue(int pRow, int pCol, string pValue)
         {
             IXLCell cell = mSheet.Cell(pRow, pCol);
+            decimal number;
             if (pValue != null && pValue.StartsWith("'"))
             {
                 cell.Value = pValue.Substring(1);
                 cell.Style.IncludeQuotePrefix = true;
+            }
+            else if (cell.Style.NumberFormat.Format != "@" && decimal.TryParse(pValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
+            {
+                cell.Value = number;
             }
             else
             {

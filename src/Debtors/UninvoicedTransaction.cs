@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
 using System.Data;
-using TorteBex.Utils;
 
 namespace TorteBex.Debtors
 {
@@ -59,7 +58,7 @@ namespace TorteBex.Debtors
          */
         void getActiveOutUninvoicedTransactions(int pReservationStatus, bool pIsCancelledInv)
         {
-            int lStartRow = mRow;
+            int lStartRow;
             string lQueryFilter = "";
             decimal lChargeAmount=0;
             decimal lPaymentAmount=0;
@@ -107,8 +106,10 @@ namespace TorteBex.Debtors
             try
             {
                 // The header consumes the current row and advances mRow, so data rows start one
-                // row below it.
+                // row below it; the start row is taken there, so no rows written leaves it equal
+                // to mRow.
                 printActiveOutUninvoicedHeader();
+                lStartRow = mRow;
                 DataSet lDsActiveOutUninvoiced = HelperClass.GetDataSet1(lActiveOutUninvoiceSql, "");
                 foreach (DataRow Row in HelperClass.GetDataSetTable(lDsActiveOutUninvoiced).Rows)
                 {

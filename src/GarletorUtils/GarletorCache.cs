@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using GarletorUtils.Enums;
 
@@ -54,6 +55,14 @@ namespace GarletorUtils
         public static bool ListIsNullOrEmpty<T>(List<T> pList)
         {
             return pList == null || pList.Count == 0;
+        }
+    
+        /// <summary>
+        /// True when the amount is zero to the cent.
+        /// </summary>
+        public static bool IsZero(decimal pValue)
+        {
+            return Math.Round(pValue, 2) == 0;
         }
     }
 }

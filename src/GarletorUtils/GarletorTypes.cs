@@ -35,4 +35,21 @@ namespace GarletorUtils
             Contact = 3
         }
     }
+
+    /// <summary>
+    /// ProductTypeType values.
+    /// </summary>
+    public enum GarletorProductTypeType
+    {
+        Charge = 9
+    }
+
+    /// <summary>
+    /// AccountTypeID values.
+    /// </summary>
+    public enum AccountType
+    {
+        Patron = 4,
+        Employee = 5
+    }
 }

@@ -17,6 +17,14 @@ namespace GarletorUtils
         public string Name { get; set; }
         public string CurrencySymbol { get; set; }
 
+        // The venue's own captions for the contact and reservation user fields.
+        public string ContactText1 { get; set; }
+        public string ContactText2 { get; set; }
+        public string ReservationText1 { get; set; }
+        public string ReservationText2 { get; set; }
+        public string ReservationText3 { get; set; }
+        public string ReservationText4 { get; set; }
+
         /// <summary>
         /// The number of active reservations on each product of GarletorCache.Products, in that
         /// order, that overlap pStart to pEnd; 0 means the product is free.

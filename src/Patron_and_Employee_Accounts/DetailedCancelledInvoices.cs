@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using GarletorUtils;
 using SBase;
 using DatabaseHandlers;
-using SHDClasses;
-using TorteBex.Reports;
 using DBParam = GarletorUtils.Structs.DBParam;
 
 namespace TorteBex.Patron_and_Employee_Accounts

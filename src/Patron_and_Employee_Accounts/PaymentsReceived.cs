@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using SBase;
 using GarletorUtils;
 using DatabaseHandlers;
-using SHDClasses;
-using TorteBex.Reports;
 using DBParam = GarletorUtils.Structs.DBParam;
 
 namespace TorteBex.Patron_and_Employee_Accounts

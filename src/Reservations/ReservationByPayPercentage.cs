@@ -1,4 +1,3 @@
-using ExcelConvertor;
 using System;
 using System.Data;
 using System.Text;

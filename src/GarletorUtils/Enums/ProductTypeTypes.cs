@@ -13,4 +13,15 @@ namespace GarletorUtils.Enums
         HotelExtras,
         ConferenceRoom
     }
+
+    public class GarletorEnums
+    {
+        /// <summary>
+        /// ProductTypeType values.
+        /// </summary>
+        public enum ProductTypeType
+        {
+            Accom = 0
+        }
+    }
 }
