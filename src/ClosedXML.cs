@@ -12,7 +12,7 @@ namespace TorteBex
     /// The reports' sheet wrapper over a ClosedXML workbook. Rows, columns and sheet indexes are
     /// 1-based, and every call acts on the active sheet.
     /// </summary>
-    public class ClosedXML
+    public partial class ClosedXML
     {
         #region Enums
         public enum BorderSide
@@ -76,6 +76,7 @@ namespace TorteBex
             using (MemoryStream stream = new MemoryStream())
             {
                 WorkBook.SaveAs(stream);
+                writeCharts(stream);
                 return stream.ToArray();
             }
         }
@@ -205,6 +206,11 @@ namespace TorteBex
         public void setColWidth(int pCol, double pWidth)
         {
             mSheet.Column(pCol).Width = pWidth;
+        }
+
+        public void setColWidthHidden(int pCol)
+        {
+            mSheet.Column(pCol).Hide();
         }
 
         public void setRowHeight(int pRow, double pHeight)

@@ -18,6 +18,7 @@ namespace GarletorUtils
         public static List<SdhProduct> Products { get; set; }
         public static List<SdhProductType> ProductTypes { get; set; }
         public static List<GarletorPaymentType> PaymentTypes { get; set; }
+        public static List<SdhRateName> RateNames { get; set; }
 
         /// <summary>
         /// The database that holds the tables shared between venues; empty when they sit in the

@@ -45,6 +45,14 @@ namespace GarletorUtils
     }
 
     /// <summary>
+    /// ReservationStatusID values.
+    /// </summary>
+    public enum ReservationStatus
+    {
+        Cancelled = 6
+    }
+
+    /// <summary>
     /// AccountTypeID values.
     /// </summary>
     public enum AccountType

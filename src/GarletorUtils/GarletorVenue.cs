@@ -25,6 +25,11 @@ namespace GarletorUtils
         public string ReservationText3 { get; set; }
         public string ReservationText4 { get; set; }
 
+        // The venue's names for its three child age bands.
+        public string Child1Text { get; set; }
+        public string Child2Text { get; set; }
+        public string Child3Text { get; set; }
+
         /// <summary>
         /// The number of active reservations on each product of GarletorCache.Products, in that
         /// order, that overlap pStart to pEnd; 0 means the product is free.

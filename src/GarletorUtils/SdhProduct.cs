@@ -12,6 +12,7 @@ namespace GarletorUtils
         public string Name { get; set; }
         public string Description { get; set; }
         public bool IsActive { get; set; }
+        public bool IsHidden { get; set; }
     }
 
     /// <summary>
@@ -21,6 +22,21 @@ namespace GarletorUtils
     {
         public int ProductTypeID { get; set; }
         public ProductTypeTypes ProductTypeType { get; set; }
+        public bool IsActive { get; set; }
+
+        /// <summary>
+        /// The most guests one product of this type sleeps.
+        /// </summary>
+        public int MaxPax { get; set; }
+    }
+
+    /// <summary>
+    /// A rate table that reservations are charged by.
+    /// </summary>
+    public class SdhRateName
+    {
+        public int RateNameID { get; set; }
+        public string Name { get; set; }
         public bool IsActive { get; set; }
     }
 

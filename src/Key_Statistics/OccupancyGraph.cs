@@ -4,15 +4,15 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using DatabaseHandlers;
-using SdlUtils;
-using SdlUtils.Structs;
+using GarletorUtils;
+using GarletorUtils.Structs;
 using SBase;
 
 namespace TorteBex.Key_Statistics
 {
     public class OccupancyGraph
     {
-        private ExcelApplication mExcelView;
+        private ClosedXML mExcelView;
         private DateTime mStartDate;
         private DateTime mEndDate;
         private int mCol = 1, mRow = 1;
@@ -54,7 +54,7 @@ namespace TorteBex.Key_Statistics
             mCol = mRow = 1;
             List<string> lCaption = new List<string>();
             lCaption.Add("Occupancy Graph");
-            mExcelView = new ExcelApplication("OccupancyGraph");
+            mExcelView = new ClosedXML("OccupancyGraph");
             mViewOnly = false;
             printOccInfo(pOccGraphStruct.ProductTypes, pOccGraphStruct);
         }
@@ -99,8 +99,8 @@ namespace TorteBex.Key_Statistics
                     if (pOccGraphStruct.Nationality > -1)
                     {
                         lResSearch = lResSearch +
-                                    " SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + SdlCache.GetSharedTableName("SlCountries") + ".CountryID " +
-                                    "WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + pOccGraphStruct.Nationality + " )";
+                                    " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID " +
+                                    "WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + pOccGraphStruct.Nationality + " )";
                     }
 
                     if (pOccGraphStruct.Type > -1)
@@ -126,8 +126,8 @@ namespace TorteBex.Key_Statistics
                         if (!string.IsNullOrEmpty(lResSearch))
                         { lResSearch += " AND"; }
                         lResSearch = lResSearch +
-                                    " SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID" +
-                                    " WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + pOccGraphStruct.ResText1 + " )";
+                                    " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID" +
+                                    " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + pOccGraphStruct.ResText1 + " )";
                     }
 
                     if (pOccGraphStruct.BusSource > -1)
@@ -187,13 +187,13 @@ namespace TorteBex.Key_Statistics
                     {
                         lSql +=
                             ",(SELECT COUNT(*) FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date))" +
-                            " AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID +
+                            " AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + GarletorCache.ActiveVenue.VenueID +
                             " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatus.Cancelled + pResWhereStr.Replace("SdReservations.", "subR.") +
                             " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
                             ")" +
                             ",(SELECT SUM(maxBN) FROM (SELECT (SELECT MaxPax FROM SdlProductTypes (NOLOCK) WHERE ProductTypeID = (SELECT p.ProductTypeID FROM SdlProducts AS p (NOLOCK) WHERE p.ProductID = subR.ProductID)) AS maxBN " +
                             " FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date))" +
-                            " AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID +
+                            " AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + GarletorCache.ActiveVenue.VenueID +
                             " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatus.Cancelled + pResWhereStr.Replace("SdReservations.", "subR.") +
                             " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
                             ") AS bedsData)";
@@ -202,7 +202,7 @@ namespace TorteBex.Key_Statistics
                     // after it, so the departure night is not counted. A same-day arrival and
                     // departure is counted once, on that day.
                     lSql += " FROM SdReservations (NOLOCK) WHERE ((SdReservations.DateDepart>@Date AND SdReservations.DateArrival<=@Date) OR (SdReservations.DateDepart=@Date AND SdReservations.DateArrival=@Date))" +
-                        " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
+                        " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
                         " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatus.Cancelled +
                         " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
                         pResWhereStr;
@@ -302,8 +302,8 @@ namespace TorteBex.Key_Statistics
             if (pOccGraphStruct.Nationality > -1)
             {
                 lWhereStr = lWhereStr +
-                            " AND SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + SdlCache.GetSharedTableName("SlCountries") + ".CountryID " +
-                            "WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + pOccGraphStruct.Nationality + " )";
+                            " AND SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID " +
+                            "WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + pOccGraphStruct.Nationality + " )";
             }
 
             if (pOccGraphStruct.Type > -1)
@@ -321,8 +321,8 @@ namespace TorteBex.Key_Statistics
             if (pOccGraphStruct.ResText1 > -1)
             {
                 lWhereStr = lWhereStr +
-                            " AND SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID" +
-                            " WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + pOccGraphStruct.ResText1 + " )";
+                            " AND SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID" +
+                            " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + pOccGraphStruct.ResText1 + " )";
             }
 
             if (pOccGraphStruct.BusSource > -1)
@@ -484,11 +484,11 @@ namespace TorteBex.Key_Statistics
             totalRooms = 0;
             totalMaxPax = 0;
 
-            if (SdlCache.Products != null)
+            if (GarletorCache.Products != null)
             {
-                foreach (SdhProduct P in SdlCache.Products)
+                foreach (SdhProduct P in GarletorCache.Products)
                 {
-                    if (P.IsActive && SdlCache.IsAccommodation(P.ProductID) && !P.IsHidden) // is product active?
+                    if (P.IsActive && GarletorCache.IsAccommodation(P.ProductID) && !P.IsHidden) // is product active?
                     {
                         // With Product true and Room at -1, every accommodation product counts,
                         // whatever its type.
@@ -523,7 +523,7 @@ namespace TorteBex.Key_Statistics
                         totalRooms++;
 
                         //Now sort out how many pax max on this product
-                        foreach(var ProductType in SdlCache.ProductTypes)
+                        foreach(var ProductType in GarletorCache.ProductTypes)
                         {
                             if (ProductType.ProductTypeID == P.ProductTypeID && ProductType.IsActive)
                             {
@@ -628,7 +628,7 @@ namespace TorteBex.Key_Statistics
             mExcelView.setPageOrientation(true);
 
             mExcelView.setRowFontBold(mRow);
-            mExcelView.setCellValue(mRow, mCol, SdlCache.ActiveVenue.Name);
+            mExcelView.setCellValue(mRow, mCol, GarletorCache.ActiveVenue.Name);
 
             mRow++;
             mExcelView.setRowFontBold(mRow);
@@ -684,19 +684,19 @@ namespace TorteBex.Key_Statistics
             mExcelView.setColWidth(mCol++, 16);
 
             mExcelView.setCellFormatText(mRow, mCol);
-            mExcelView.setCellValue(mRow, mCol, SdlCache.ActiveVenue.Child1Text);
+            mExcelView.setCellValue(mRow, mCol, GarletorCache.ActiveVenue.Child1Text);
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 17);
 
             mExcelView.setCellFormatText(mRow, mCol);
-            mExcelView.setCellValue(mRow, mCol, SdlCache.ActiveVenue.Child2Text);
+            mExcelView.setCellValue(mRow, mCol, GarletorCache.ActiveVenue.Child2Text);
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 17);
 
             mExcelView.setCellFormatText(mRow, mCol);
-            mExcelView.setCellValue(mRow, mCol, SdlCache.ActiveVenue.Child3Text);
+            mExcelView.setCellValue(mRow, mCol, GarletorCache.ActiveVenue.Child3Text);
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 17);
@@ -788,8 +788,8 @@ namespace TorteBex.Key_Statistics
             // room chart stacks occupied rooms (B) with available rooms (C), and the bed chart
             // stacks occupied beds (D) with available beds (E), so each line shows a share of
             // 100%.
-            mExcelView.CreateChart(5, 60, 650, 450, "48", Convert.ToString(mRow - 2), "A", "B", "C", "Room Occupancy for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy"), ExcelApplication.ChartTypes.xlLineStacked100);
-            mExcelView.CreateChart(650, 60, 650, 450, "48", Convert.ToString(mRow - 2), "A", "D", "E", "Bed Occupancy for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy"), ExcelApplication.ChartTypes.xlLineStacked100);
+            mExcelView.CreateChart(5, 60, 650, 450, "48", Convert.ToString(mRow - 2), "A", "B", "C", "Room Occupancy for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy"), ClosedXML.ChartTypes.xlLineStacked100);
+            mExcelView.CreateChart(650, 60, 650, 450, "48", Convert.ToString(mRow - 2), "A", "D", "E", "Bed Occupancy for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy"), ClosedXML.ChartTypes.xlLineStacked100);
         }
 
         public byte[] GetBytes()

@@ -1,7 +1,7 @@
 using ClosedXML;
-using SdlUtils;
-using SdlUtils.Enums;
-using SdlUtils.Structs;
+using GarletorUtils;
+using GarletorUtils.Enums;
+using GarletorUtils.Structs;
 using TorteBex.ReportConverter;
 using System;
 using System.Collections.Generic;
@@ -59,7 +59,7 @@ namespace TorteBex.Marketing
 
             // Without cached rate names only the header row is produced and no database query
             // runs.
-            if (SdlCache.RateNames != null)
+            if (GarletorCache.RateNames != null)
             {
                 rateInfo rateInfo;
                 List<rateInfo> rateInfoList = new List<rateInfo>();
@@ -69,7 +69,7 @@ namespace TorteBex.Marketing
 
                 // Only active rate names get their own row; bookings on inactive ones fall into
                 // the "Inactive" row.
-                foreach (SdhRateName rRateName in SdlCache.RateNames)
+                foreach (SdhRateName rRateName in GarletorCache.RateNames)
                 {
                     if (rRateName.IsActive)
                     {
