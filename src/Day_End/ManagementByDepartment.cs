@@ -1,7 +1,5 @@
 using ClosedXML;
 using DatabaseHandlers;
-using BrameviaCte;
-using BrameviaTis;
 using GarletorUtils;
 using GarletorUtils.Enums;
 using GarletorUtils.Structs;
@@ -126,7 +124,7 @@ namespace TorteBex.Day_End
                 exlDoc.setCellValue(row, col++, "Accommodation");
 
                 String whereStr;
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.Standard)
                     {
@@ -159,7 +157,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "Extras(excl POS) ");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -185,7 +183,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "Swopped in POS");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -287,7 +285,7 @@ namespace TorteBex.Day_End
                 row++;
                 exlDoc.setCellValue(row, col++, "Conference");
 
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.ConferenceRoom)
                     {
@@ -309,7 +307,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "Extras(excl POS) ");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -334,7 +332,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "Swopped in POS");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -431,7 +429,7 @@ namespace TorteBex.Day_End
                 // The "Debtors" sub-heading is written beside "Other" on the same row, so col is
                 // left at 1 here and set to 3 inside the loop.
                 exlDoc.setCellValue(row, col + 1, "Debtors (excl POS Postings)");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -455,7 +453,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "Casual Sales");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -531,7 +529,7 @@ namespace TorteBex.Day_End
                 // Blank
                 col++;
 
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -555,7 +553,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "POS Posting to Reservations");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -582,7 +580,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "POS Posting to Conference");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -605,7 +603,7 @@ namespace TorteBex.Day_End
                 row++;
                 col = 2;
                 exlDoc.setCellValue(row, col++, "POS Posting to Accounts");
-                foreach (BrameviaProductType pt in GarletorCache.ProductTypes)
+                foreach (SdhProductType pt in GarletorCache.ProductTypes)
                 {
                     if (pt.IsActive && pt.ProductTypeType == ProductTypeTypes.HotelExtras)
                     {
@@ -711,7 +709,7 @@ namespace TorteBex.Day_End
                 totalAmountExcl += rowTotalAmountExcl;
                 rowTotalAmountInc = rowTotalTax = rowTotalAmountExcl = 0;
                 row++;
-                exlDoc.setRowFontBold(col);
+                exlDoc.setRowFontBold(row);
                 exlDoc.setCellValue(row, col++, "Expenses");
                 foreach (GarletorExpenseType et in GarletorCache.ExpenseTypes)
                 {

@@ -1805,14 +1805,14 @@ namespace TorteBex.Day_End
                                                " AND SdTransactions.ReservationID IS NOT NULL AND SdTransactions.PosTabID IS NOT NULL" +
                                                (" AND SdTransactions.ProductID<>" + 3) +
                                                (" AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + PT.ProductTypeID + "))") +
-                                               (" OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + PT.ProductTypeID + "") +
+                                               (" OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + PT.ProductTypeID + ")") +
                                                " AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
                            break;
                        case DepartmentSection.Debtors:
                            vWhereStr = " AND SdTransactions.AccountID IS NOT NULL AND SdTransactions.ReservationID IS NULL AND SdTransactions.PosTabID IS NOT NULL" +
                                            (" AND SdTransactions.ProductID<>" + 3) +
                                            (" AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + PT.ProductTypeID + "))") +
-                                           (" OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + PT.ProductTypeID + "") +
+                                           (" OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + PT.ProductTypeID + ")") +
                                            " AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
 
                            break;

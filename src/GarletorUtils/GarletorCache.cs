@@ -18,6 +18,8 @@ namespace GarletorUtils
         public static List<SdhProduct> Products { get; set; }
         public static List<SdhProductType> ProductTypes { get; set; }
         public static List<GarletorPaymentType> PaymentTypes { get; set; }
+        public static List<GarletorExpenseType> ExpenseTypes { get; set; }
+        public static List<SdhTerminal> Terminals { get; set; }
         public static List<SdhRateName> RateNames { get; set; }
 
         /// <summary>

@@ -21,6 +21,8 @@ namespace GarletorUtils
     public class SdhProductType
     {
         public int ProductTypeID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
         public ProductTypeTypes ProductTypeType { get; set; }
         public bool IsActive { get; set; }
 

@@ -63,6 +63,22 @@ namespace SBase
             return isNull(pValue) ? 0 : Convert.ToDouble(pValue);
         }
 
+        /// <summary>
+        /// The value as a T-SQL string literal, quotes doubled.
+        /// </summary>
+        public static string SQLString(this string pValue)
+        {
+            return "'" + pValue.Replace("'", "''") + "'";
+        }
+
+        /// <summary>
+        /// The last second of the value's day.
+        /// </summary>
+        public static DateTime ToEndOfDay(this DateTime pValue)
+        {
+            return pValue.Date.AddDays(1).AddSeconds(-1);
+        }
+
         private static bool isNull(object pValue)
         {
             return pValue == null || pValue == DBNull.Value;
