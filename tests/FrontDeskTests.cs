@@ -24,6 +24,11 @@ namespace TorteBex.Tests
             return pRow.Cells.Select(c => c.Text).ToArray();
         }
 
+        internal static string[] Lines(Report.Section pSection)
+        {
+            return pSection.Rows.Select(r => string.Join("|", Texts(r))).ToArray();
+        }
+
         [Fact]
         public void BookingsAndCancellations_ListsBothBlocksWithTheirTotals()
         {
@@ -79,7 +84,7 @@ namespace TorteBex.Tests
             {
                 "01/12/2026|Choir|20|10", "01/12/2026|Rugby|30|15", "01/12/2026||50|25", "|||",
                 "02/12/2026|Choir|18|9", "02/12/2026||18|9", "|||", "|Totals :|68|34"
-            }, section.Rows.Select(r => string.Join("|", Texts(r))));
+            }, Lines(section));
             Assert.Equal(new[] { false, false, true }, section.Rows.Take(3).Select(r => r.Style.Bold));
             Assert.True(section.Rows.Last().Style.Bold);
             StandInCommand sent = StandInServer.Commands.First();
@@ -127,7 +132,7 @@ namespace TorteBex.Tests
             {
                 "|101 - Sea view|102 - Garden|", "|||", "Arrivals|||", "||103 - Pool|104 - Loft",
                 "Available Products|||", "103|Pool||"
-            }, section.Rows.Select(r => string.Join("|", Texts(r))));
+            }, Lines(section));
             string arrivals = StandInServer.Commands.Single(c => c.CommandText.Contains("DateArrival=@Date1")).CommandText;
             Assert.Contains("ReservationStatusID<" + (int)ReservationStatusTypes.RoomOccupied, arrivals);
             Assert.Equal(day.AddDays(1), StandInServer.Commands.Last().Parameters["@End"].Value);
@@ -145,7 +150,7 @@ namespace TorteBex.Tests
             Assert.Equal("Facilities Services Options Not Changed", report.Header);
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal(new[] { "Room", "Room Description", "Option Description" }, section.Columns.Select(c => c.Text));
-            Assert.Equal(new[] { "101|Sea view|Breakfast", "102|Garden|Parking" }, section.Rows.Select(r => string.Join("|", Texts(r))));
+            Assert.Equal(new[] { "101|Sea view|Breakfast", "102|Garden|Parking" }, Lines(section));
             StandInCommand sent = Assert.Single(StandInServer.Commands);
             Assert.Contains("@EndDate AND IsChargeable = 1", sent.CommandText);
             Assert.Equal(day.AddDays(1).AddSeconds(-1), sent.Parameters["@EndDate"].Value);

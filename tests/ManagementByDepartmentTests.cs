@@ -24,11 +24,6 @@ namespace TorteBex.Tests
             GarletorCache.ActiveVenue = new GarletorVenue { VenueID = 3, Name = "Hotel Test", CurrencySymbol = "R" };
         }
 
-        private static string[] Lines(Report.Section pSection)
-        {
-            return pSection.Rows.Select(r => string.Join("|", Texts(r))).ToArray();
-        }
-
         [Fact]
         public void ManageByDept_SumsIncomeExpensesAndPaymentsOfADayEnd()
         {

@@ -22,11 +22,6 @@ namespace TorteBex.Tests
             GarletorCache.ActiveVenue = new GarletorVenue { VenueID = 3, Name = "Hotel Test", CurrencySymbol = "R" };
         }
 
-        private static string[] Lines(Report.Section pSection)
-        {
-            return pSection.Rows.Select(r => string.Join("|", Texts(r))).ToArray();
-        }
-
         private static readonly DateTime Arrive = new DateTime(2026, 12, 20, 14, 0, 0), Depart = new DateTime(2026, 12, 23, 10, 0, 0), Created = new DateTime(2026, 12, 2, 9, 30, 0);
 
         [Fact]
