@@ -101,9 +101,9 @@ namespace TorteBex
                 cell.Value = pValue.Substring(1);
                 cell.Style.IncludeQuotePrefix = true;
             }
-            else if (cell.Style.NumberFormat.Format != "@" && decimal.TryParse(pValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
+            else if (decimal.TryParse(pValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
             {
-                cell.Value = number;
+                setValue(pRow, pCol, number, pValue);
             }
             else
             {

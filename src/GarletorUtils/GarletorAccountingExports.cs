@@ -1,9 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
-using GarletorUtils.Structs;
 using SBase;
-using TorteBex;
 
 namespace GarletorUtils
 {
@@ -17,11 +13,8 @@ namespace GarletorUtils
         /// </summary>
         public static DateTime GetClosedAccountingDate(int pExportID)
         {
-            List<DBParam> mParams = new List<DBParam>();
-            mParams.Add(new DBParam { Name = "@ExportID", DBType = DbType.Int32, Value = pExportID });
-            DataTable mTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(
-                "SELECT ClosedDate FROM GarletorAccountingExports WITH (NOLOCK) WHERE ExportID = @ExportID", mParams));
-            return mTable == null || mTable.Rows.Count == 0 ? DateTime.MinValue : Utils.SQLObjectGetDateTime(mTable.Rows[0][0]);
+            return Utils.SQLObjectGetDateTime(GarletorLookups.FirstValue(
+                "SELECT ClosedDate FROM GarletorAccountingExports WITH (NOLOCK) WHERE ExportID = @ExportID", "@ExportID", pExportID));
         }
     }
 }

@@ -54,12 +54,12 @@ namespace GarletorUtils
             SdhProductType type = product == null || ProductTypes == null ? null : ProductTypes.Find(t => t.ProductTypeID == product.ProductTypeID);
             return type != null && type.ProductTypeType == ProductTypeTypes.Accommodation;
         }
-    
+
         public static bool ListIsNullOrEmpty<T>(List<T> pList)
         {
             return pList == null || pList.Count == 0;
         }
-    
+
         /// <summary>
         /// True when the amount is zero to the cent.
         /// </summary>

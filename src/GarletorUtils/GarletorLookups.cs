@@ -8,7 +8,7 @@ using TorteBex;
 
 namespace GarletorUtils
 {
-    // The venue's lookup tables, read from the database.
+    // The venue's lookup tables and single values, read from the database.
 
     public class SdhProductTypes
     {
@@ -89,8 +89,16 @@ namespace GarletorUtils
 
         internal static string Name(string pSql, int pID)
         {
-            DataRow row = Rows(pSql, new DBParam { Name = "@ID", DBType = DbType.Int32, Value = pID }).FirstOrDefault();
-            return row == null ? "" : Utils.SQLObjectGetString(row[0]);
+            return Utils.SQLObjectGetString(FirstValue(pSql, "@ID", pID));
+        }
+
+        /// <summary>
+        /// The first column of the first row the query returns for the id; null when none.
+        /// </summary>
+        internal static object FirstValue(string pSql, string pIDName, int pID)
+        {
+            DataRow row = Rows(pSql, new DBParam { Name = pIDName, DBType = DbType.Int32, Value = pID }).FirstOrDefault();
+            return row == null ? null : row[0];
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Data;
 using DatabaseHandlers;
 using GarletorUtils.Structs;
 using SBase;
-using TorteBex;
 
 namespace GarletorUtils
 {
@@ -36,18 +35,17 @@ namespace GarletorUtils
         /// </summary>
         public List<int> CountReservationsOnAllProducts(DateTime pStart, DateTime pEnd, string pArg3, string pArg4, int pArg5)
         {
-            List<DBParam> mParams = new List<DBParam>();
-            mParams.Add(new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = VenueID });
-            mParams.Add(new DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStart });
-            mParams.Add(new DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEnd });
-            DataTable mTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(
+            IEnumerable<DataRow> mRows = GarletorLookups.Rows(
                 "SELECT ProductID, COUNT(ReservationID) FROM SdReservations WITH (NOLOCK)" +
                 " WHERE VenueID = @VenueID AND IsActive = " + DatabaseHandler.SQLBoolean(true) +
                 " AND NoShow = " + DatabaseHandler.SQLBoolean(false) +
-                " AND DateArrival < @End AND DateDepart > @Start GROUP BY ProductID", mParams));
+                " AND DateArrival < @End AND DateDepart > @Start GROUP BY ProductID",
+                new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = VenueID },
+                new DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStart },
+                new DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEnd });
 
             Dictionary<int, int> mCounts = new Dictionary<int, int>();
-            foreach (DataRow mRow in mTable.Rows)
+            foreach (DataRow mRow in mRows)
             {
                 mCounts[Utils.SQLObjectGetId(mRow[0])] = Utils.SQLObjectGetId(mRow[1]);
             }
