@@ -119,18 +119,18 @@ namespace TorteBex
 
             string lSQLQuery = " SELECT GarletorProducts.Description AS Room, "+
                                " RoomDescriptions.Description AS RoomDescription," +
-                               " GarletorFacilities.Description AS Option"+
+                               " GarletorFacilities.Description AS [Option]"+
                                " FROM GarletorProducts (NOLOCK)" +
                                " INNER JOIN GarletorFacilities (NOLOCK)" +
                                " ON GarletorProducts.ProductID = "+
                                " GarletorFacilities.ProductID INNER JOIN "+
                                " (SELECT GarletorProducts.Description AS Description,"+
-                               " SdlproductTypes.ProductTypeID AS ProductTypeID" +
+                               " GarletorProductTypes.ProductTypeID AS ProductTypeID" +
                                " FROM GarletorProducts(NOLOCK) " +
                                " INNER JOIN GarletorProductTypes (NOLOCK) " +
                                " ON GarletorProducts.ProductTypeID = " +
                                " GarletorProductTypes.ProductTypeID "+
-                               " WHERE SdlproductTypes.ProductTypeType = 0)" +
+                               " WHERE GarletorProductTypes.ProductTypeType = 0)" +
                                " AS RoomDescriptions"+
                                " on GarletorProducts.ProductTypeID = "+
                                " RoomDescriptions.ProductTypeID "+

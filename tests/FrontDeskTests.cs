@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using GarletorUtils;
 using GarletorUtils.Enums;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 using SqlServerStandIn;
 using TorteBex.FrontDesk;
 using Xunit;
@@ -154,6 +156,10 @@ namespace TorteBex.Tests
             StandInCommand sent = Assert.Single(StandInServer.Commands);
             Assert.Contains("@EndDate AND IsChargeable = 1", sent.CommandText);
             Assert.Equal(day.AddDays(1).AddSeconds(-1), sent.Parameters["@EndDate"].Value);
+            // The command is T-SQL, and the room-type subquery filters the table it joins.
+            new TSql160Parser(false).Parse(new StringReader(sent.CommandText), out IList<ParseError> errors);
+            Assert.Empty(errors);
+            Assert.Contains("WHERE GarletorProductTypes.ProductTypeType = 0)", sent.CommandText);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace TorteBex.Tests
         {
             GarletorCache.ProductTypes = new List<SdhProductType>
             {
-                new SdhProductType { ProductTypeID = 1, Name = "Rooms", ProductTypeType = ProductTypeTypes.Standard, IsActive = true },
-                new SdhProductType { ProductTypeID = 2, Name = "Minibar", ProductTypeType = ProductTypeTypes.HotelExtras, IsActive = true }
+                new SdhProductType { ProductTypeID = 1, Name = "Rooms", ProductTypeType = ProductTypeTypes.Accommodation, IsActive = true },
+                new SdhProductType { ProductTypeID = 2, Name = "Minibar", ProductTypeType = ProductTypeTypes.Extras, IsActive = true }
             };
             GarletorCache.ExpenseTypes = new List<GarletorExpenseType>
             {
@@ -107,6 +107,11 @@ namespace TorteBex.Tests
             Assert.Contains("Balance Accommodation|||||||||||R 0.00|", lines);
             Assert.Equal("Grand Total|||||||R -156.00|R 156.00|R 0.00|||", lines.Last());
 
+            // The dates go as DateTime, so the end date keeps its last second.
+            StandInCommand sent = StandInServer.Commands.First(c => c.CommandText.Contains("(P.ProductTypeID = 1)"));
+            Assert.Equal(DbType.DateTime, sent.Parameters["@EndDate"].DbType);
+            Assert.Equal(new DateTime(2026, 12, 13, 23, 59, 59), sent.Parameters["@EndDate"].Value);
+
             // The POS sales posted to reservations and accounts close every parenthesis.
             List<string> postedTo = StandInServer.Commands.Select(c => c.CommandText).Where(t => t.Contains("T.PosTabID IS NOT NULL AND T.ProductID<>3")).ToList();
             Assert.Equal(3, postedTo.Count);
@@ -149,6 +154,23 @@ namespace TorteBex.Tests
             StandInCommand opening = StandInServer.Commands.Single(c => c.CommandText.Contains("GarletorMonthEnds"));
             Assert.Equal(4, opening.Parameters["@FromID"].Value);
             Assert.Contains(StandInServer.Commands, c => c.CommandText.Contains("(T.MonthEndID IN (4,5,6,7) OR T.Reversed_MonthEndID IN (4,5,6,7))"));
+        }
+
+        [Fact]
+        public void ManagementByDepartmentNew_AReversalOfAnEarlierDayEndShowsNegativeOnce()
+        {
+            GarletorCache.Terminals = new List<SdhTerminal>();
+            queueLookups();
+            DateTime day = new DateTime(2026, 12, 9, 10, 0, 0);
+            // The query's CASE has negated the posting of day end 9 that day end 12 reversed.
+            StandInServer.Answer("AND (((T.CategoryID IS NULL) AND (P.ProductTypeID = 1))", Table(TranColumns,
+                new object[] { 12, "101", "Sea view", 1201, day, day, day, -2300m, -300m, -15.0, 900 }));
+
+            Report viewer = new ManagementByDepartmentNew(12, 11, true).GetViewer();
+
+            string[] lines = Lines(viewer.Sections.Single());
+            Assert.Contains(lines, l => l.StartsWith("|101|Sea view|1201|") && l.EndsWith("|R -2,000.00|R -300.00|R -2,300.00|-15.0 %|R -2,300.00|"));
+            Assert.Equal("Grand Total|||||||R -2,000.00|R -300.00|R -2,300.00|||", lines.Last());
         }
     }
 }

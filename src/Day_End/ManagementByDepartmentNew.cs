@@ -1511,8 +1511,8 @@ namespace TorteBex.Day_End
 
                         vDatabase.CreateCommand(vSql);
 
-                        vDatabase.AddParameter("@StartDate", DbType.Date, mParameters.StartDate.Date);
-                        vDatabase.AddParameter("@EndDate", DbType.Date, mParameters.EndDate.ToEndOfDay());
+                        vDatabase.AddParameter("@StartDate", DbType.DateTime, mParameters.StartDate.Date);
+                        vDatabase.AddParameter("@EndDate", DbType.DateTime, mParameters.EndDate.ToEndOfDay());
 
                         using (DbDataReader vDataReader = vDatabase.ExecuteReader())
                         {
@@ -1549,8 +1549,9 @@ namespace TorteBex.Day_End
                                     vResultItem.ExclTax = vResultItem.InclTax - vResultItem.Tax;
 
                                     // InvertAmounts or Reversed negates the amounts once. When
-                                    // both are true the result is still negated only once.
-                                    if (InvertAmounts || vResultItem.Reversed)
+                                    // both are true the result is still negated only once. In ID
+                                    // mode the query's CASE has already negated the reversals.
+                                    if (InvertAmounts || (vResultItem.Reversed && mParameters.FromID <= 0))
                                     {
                                         vResultItem.InclTax = -vResultItem.InclTax;
                                         vResultItem.Tax = -vResultItem.Tax;

@@ -9,9 +9,10 @@ namespace GarletorUtils.Enums
         Conference = 2,
         Extras,
         VenueGeneral,
-        Standard,
-        HotelExtras,
-        ConferenceRoom
+        // Older names of Accommodation, Extras and Conference.
+        Standard = Accommodation,
+        HotelExtras = Extras,
+        ConferenceRoom = Conference
     }
 
     public class GarletorEnums
