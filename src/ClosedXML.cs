@@ -89,8 +89,9 @@ namespace TorteBex
 
         #region Values and formulas
         /// <summary>
-        /// Writes text as it is typed into a sheet: a number such as "12.50" becomes a number unless
-        /// the cell is formatted as text, and a leading apostrophe marks the rest as text.
+        /// Writes text as it is typed into a sheet: a number in the current culture, such as "12.50",
+        /// becomes a number unless the cell is formatted as text, and a leading apostrophe marks
+        /// the rest as text.
         /// </summary>
         public void setCellValue(int pRow, int pCol, string pValue)
         {
@@ -101,7 +102,7 @@ namespace TorteBex
                 cell.Value = pValue.Substring(1);
                 cell.Style.IncludeQuotePrefix = true;
             }
-            else if (decimal.TryParse(pValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
+            else if (decimal.TryParse(pValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out number))
             {
                 setValue(pRow, pCol, number, pValue);
             }
@@ -121,8 +122,13 @@ namespace TorteBex
             setValue(pRow, pCol, pValue, pValue.ToString());
         }
 
+        /// <summary>
+        /// DateTime.MinValue, which the database layer gives for NULL, leaves the cell empty.
+        /// </summary>
         public void setCellValue(int pRow, int pCol, DateTime pValue)
         {
+            if (pValue == DateTime.MinValue)
+                return;
             setValue(pRow, pCol, pValue, pValue.ToString());
         }
 
@@ -155,11 +161,12 @@ namespace TorteBex
         }
 
         /// <summary>
-        /// Puts =SUM(from:to) into the cell.
+        /// Puts =SUM(from:to) into the cell, with the lower row and column first, as a sheet
+        /// program orders a range.
         /// </summary>
         public void setCellSumFormula(int pRow, int pCol, int pFromRow, int pFromCol, int pToRow, int pToCol, int pArg7 = 0)
         {
-            setCellSumFormula1(pRow, pCol, "=SUM(" + getCellName(pFromRow, pFromCol) + ":" + getCellName(pToRow, pToCol) + ")");
+            setCellSumFormula1(pRow, pCol, "=SUM(" + getCellName(Math.Min(pFromRow, pToRow), Math.Min(pFromCol, pToCol)) + ":" + getCellName(Math.Max(pFromRow, pToRow), Math.Max(pFromCol, pToCol)) + ")");
         }
         #endregion
 
@@ -178,12 +185,9 @@ namespace TorteBex
             mSheet.Column(pCol).Style.NumberFormat.Format = pFormat;
         }
 
-        /// <summary>
-        /// Formats the cells of the row that already hold a value.
-        /// </summary>
         public void setRowFormat(int pRow, string pFormat)
         {
-            mSheet.Row(pRow).CellsUsed().Style.NumberFormat.Format = pFormat;
+            mSheet.Row(pRow).Style.NumberFormat.Format = pFormat;
         }
 
         public void setCellFormat(int pRow, int pCol, string pFormat)

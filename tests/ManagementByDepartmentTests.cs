@@ -83,7 +83,7 @@ namespace TorteBex.Tests
             StandInServer.Answer("AND (((T.CategoryID IS NULL) AND (P.ProductTypeID = 1))", Table(TranColumns,
                 new object[] { DBNull.Value, "101", "Sea view", 1201, day, day, day, 1150m, 150m, 15.0, 900 }));
             StandInServer.Answer("R.IsConference=0) AND T.ReservationID IS NOT NULL AND T.PosTabID IS NOT NULL", Table(TranColumns,
-                new object[] { DBNull.Value, "Beer", "Bar tab", 1201, day, day, day, 46m, 6m, 15.0, 901 }));
+                new object[] { DBNull.Value, "Beer", "Bar tab", 1201, day, DBNull.Value, day, 46m, 6m, 15.0, 901 }));
             StandInServer.Answer("R.IsConference=0)  AND T.PosTabID IS NULL AND T.PaymentTypeID = 1", Table(TranColumns,
                 new object[] { DBNull.Value, DBNull.Value, "Card", 1201, day, day, day, -1196m, 0m, 0.0, 902 }));
 
@@ -101,7 +101,8 @@ namespace TorteBex.Tests
                 "Accommodation||||||||||||", "Sales||||||||||||", "|Rooms||||||R 1,000.00|R 150.00|R 1,150.00||R 0.00|R 1,150.00",
                 "|101|Sea view|1201" + when + "R 1,000.00|R 150.00|R 1,150.00|15.0 %||R 1,150.00"
             }, lines.Skip(2).Take(4));
-            Assert.Contains("|Beer|Bar tab|1201" + when + "R 40.00|R 6.00|R 46.00|15.0 %||R 46.00", lines);
+            // A row without a bank date leaves that cell empty.
+            Assert.Contains("|Beer|Bar tab|1201|13/12/2026 10:00:00||13/12/2026 10:00:00|R 40.00|R 6.00|R 46.00|15.0 %||R 46.00", lines);
             Assert.Contains("Total Accommodation|||||||||||R 0.00|R 1,196.00", lines);
             Assert.Contains("||Card|1201" + when + "R -1,196.00|R 0.00|R -1,196.00|0.0 %|R -1,196.00|", lines);
             Assert.Contains("Balance Accommodation|||||||||||R 0.00|", lines);

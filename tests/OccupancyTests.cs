@@ -138,8 +138,8 @@ namespace TorteBex.Tests
             string[] zeros = Enumerable.Repeat("0.0%", 10).ToArray();
             // Inactive rates fall into "Inactive"; the month shares of each row are averaged over
             // the twelve months.
-            Assert.Equal(new[] { "Rack", "25.0%", "50.0%" }.Concat(zeros).Concat(new[] { (0.75m / 12).ToString() }), Texts(section.Rows[0]));
-            Assert.Equal(new[] { "Winter", "75.0%", "0.0%" }.Concat(zeros).Concat(new[] { (0.75m / 12).ToString() }), Texts(section.Rows[1]));
+            Assert.Equal(new[] { "Rack", "25.0%", "50.0%" }.Concat(zeros).Concat(new[] { "6.3%" }), Texts(section.Rows[0]));
+            Assert.Equal(new[] { "Winter", "75.0%", "0.0%" }.Concat(zeros).Concat(new[] { "6.3%" }), Texts(section.Rows[1]));
             Assert.Equal(new[] { "Inactive", "0.0%", "50.0%" }, Texts(section.Rows[2]).Take(3));
             Assert.Equal(3, section.Rows.Count);
 

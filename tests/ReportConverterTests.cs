@@ -4,8 +4,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ClosedXML.Excel;
 using GarletorUtils;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using TorteBex;
 using TorteBex.ReportConverter;
 using Xunit;
@@ -143,6 +146,9 @@ namespace TorteBex.Tests
             {
                 Assert.Contains(expected, text);
             }
+            // The Total row is drawn in its font colour, green.
+            PdfDocument document = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import);
+            Assert.Contains("0 0.502 0 rg", Encoding.ASCII.GetString(document.Pages[0].Contents.Elements.GetDictionary(0).Stream.UnfilteredValue));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using GarletorUtils;
 using SqlServerStandIn;
@@ -24,18 +25,19 @@ namespace TorteBex.Tests
 
         private static readonly DateTime Arrive = new DateTime(2026, 12, 20, 14, 0, 0), Depart = new DateTime(2026, 12, 23, 10, 0, 0), Created = new DateTime(2026, 12, 2, 9, 30, 0);
 
+        private static readonly string[] CashFlowColumns = { "ReservationID", "InvoiceID", "DateCreated", "DateArrival", "DateDepart", "Company Name", "Guest", "Accommodation", "Balance", "Allocated", "DepositAmount", "DepositPercentage", "NoShow", "Payments" };
+
         [Fact]
         public void CashFlowForecast_TotalsEachSectionAndAll()
         {
-            string[] columns = { "ReservationID", "InvoiceID", "DateCreated", "DateArrival", "DateDepart", "Company Name", "Guest", "Accommodation", "Balance", "Allocated", "DepositAmount", "DepositPercentage", "NoShow", "Payments" };
             // Deposits: a fixed deposit, a percentage deposit, and a settled one that is skipped.
-            StandInServer.Answer("ST.PaymentTypeID IS NULL", Table(columns,
+            StandInServer.Answer("ST.PaymentTypeID IS NULL", Table(CashFlowColumns,
                 new object[] { 1201, DBNull.Value, Created, Arrive, Depart, DBNull.Value, "Ann Able", 1200m, 1200m, DBNull.Value, 300m, 0m, false },
                 new object[] { 1202, 55, Created, Arrive, Depart, "Acme Tours", DBNull.Value, 1000m, 1000m, DBNull.Value, 0m, 25m, true },
                 new object[] { 1203, 56, Created, Arrive, Depart, "Acme Tours", DBNull.Value, 800m, 800m, -800m, 0m, 25m, false }));
-            StandInServer.Answer("ST.PaymentTypeID IS NOT NULL", Table(columns,
+            StandInServer.Answer("ST.PaymentTypeID IS NOT NULL", Table(CashFlowColumns,
                 new object[] { 1204, DBNull.Value, Created, Arrive, Depart, DBNull.Value, "Bo Bell", 900m, 500m, DBNull.Value, 0m, 0m, false, -400m }));
-            StandInServer.Answer("R.DateDepart <= GETDATE()", Table(columns,
+            StandInServer.Answer("R.DateDepart <= GETDATE()", Table(CashFlowColumns,
                 new object[] { 1100, 40, Created, Arrive, Depart, DBNull.Value, "Cy Cole", 700m, 150m, DBNull.Value, 0m, 0m, false, -550m }));
             StandInServer.Answer("For XML PATH", Table(new[] { "Company Name", "InvoiceID", "Balance" },
                 new object[] { "Best Travel", "41 , 42", 2000m }));
@@ -61,6 +63,38 @@ namespace TorteBex.Tests
             Assert.Equal("||||||||||R 3,200.00", lines.Last());
             Assert.Equal(4, StandInServer.Commands.Count);
             Assert.Equal(new DateTime(2026, 12, 31), StandInServer.Commands[0].Parameters["@EndDate"].Value);
+        }
+
+        [Fact]
+        public void CashFlowForecast_ReadsAmountsInTheHostCulture()
+        {
+            StandInServer.Answer("ST.PaymentTypeID IS NULL", Table(CashFlowColumns,
+                new object[] { 1201, DBNull.Value, Created, Arrive, Depart, DBNull.Value, "Ann Able", 1200m, 1200m, DBNull.Value, 300.5m, 0m, false }));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-ZA");
+            try
+            {
+                Report report = new CashFlowForecast().CashFlowForecastReport(new DateTime(2026, 12, 1), new DateTime(2026, 12, 31));
+
+                Assert.Equal("||||||||||R " + 300.5m.ToString("#,##0.00"), Lines(report.Sections.Single()).Last());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void CashFlowForecast_ASectionWithoutRowsTotalsZero()
+        {
+            StandInServer.Answer("ST.PaymentTypeID IS NOT NULL", Table(CashFlowColumns,
+                new object[] { 1204, DBNull.Value, Created, Arrive, Depart, DBNull.Value, "Bo Bell", 900m, 500m, DBNull.Value, 0m, 0m, false, -400m }));
+
+            Report report = new CashFlowForecast().CashFlowForecastReport(new DateTime(2026, 12, 1), new DateTime(2026, 12, 31));
+
+            string[] lines = Lines(report.Sections.Single());
+            Assert.Equal("||||||||||R 0.00", lines[5]);
+            Assert.Equal("||||||||||R 500.00", lines.Last());
         }
 
         [Fact]

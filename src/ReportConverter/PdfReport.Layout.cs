@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using GarletorUtils;
@@ -93,7 +94,7 @@ namespace TorteBex.ReportConverter
                 List<string> headings = nextSection.Columns.Select(c => c.Text).ToList();
                 List<string> alignments = nextSection.Columns.Select(c => c.Style.Alignment).ToList();
 
-                printTableRow(headings, alignments, widths, true);
+                printTableRow(headings, alignments, widths, true, nextSection.Columns.Select(c => getBrush(c.Style.FontColor)).ToList());
                 printRows(nextSection.Rows, widths);
                 mY += 2 * mFont.GetHeight();
             }
@@ -103,11 +104,31 @@ namespace TorteBex.ReportConverter
         {
             foreach (Report.Row nextRow in pRows)
             {
-                printTableRow(nextRow.Cells.Select(c => c.Text).ToList(), nextRow.Cells.Select(c => c.Style.Alignment).ToList(), pWidths, nextRow.Style.Bold);
+                List<XBrush> brushes = nextRow.Cells.Select(c => getBrush(string.IsNullOrEmpty(c.Style.FontColor) ? nextRow.Style.FontColor : c.Style.FontColor)).ToList();
+                printTableRow(nextRow.Cells.Select(c => c.Text).ToList(), nextRow.Cells.Select(c => c.Style.Alignment).ToList(), pWidths, nextRow.Style.Bold, brushes);
                 if (nextRow.SubRows != null)
                 {
                     printRows(nextRow.SubRows, pWidths);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The font colour of a heading, or of a cell or else its row, read as ToExcelReport reads
+        /// it; none, or one that does not read, draws black.
+        /// </summary>
+        private static XBrush getBrush(string pColor)
+        {
+            if (string.IsNullOrEmpty(pColor))
+                return XBrushes.Black;
+            try
+            {
+                Color color = ToExcelReport.getColorFromViewer(pColor);
+                return new XSolidBrush(XColor.FromArgb(color.R, color.G, color.B));
+            }
+            catch
+            {
+                return XBrushes.Black;
             }
         }
 
@@ -125,7 +146,7 @@ namespace TorteBex.ReportConverter
         /// One line of cells. Each cell wraps in its column, and the row is as high as its
         /// tallest cell; cells past the last column are not printed.
         /// </summary>
-        private void printTableRow(List<string> pTexts, List<string> pAlignments, double[] pWidths, bool pBold)
+        private void printTableRow(List<string> pTexts, List<string> pAlignments, double[] pWidths, bool pBold, List<XBrush> pBrushes)
         {
             XFont font = pBold ? mBoldFont : mFont;
             int count = System.Math.Min(pTexts.Count, pWidths.Length);
@@ -151,7 +172,7 @@ namespace TorteBex.ReportConverter
                 for (int line = 0; line < cellLines[i].Count; line++)
                 {
                     XRect rect = new XRect(x + CELL_PADDING, mY + line * lineHeight, pWidths[i] - 2 * CELL_PADDING, lineHeight);
-                    mGraphics.DrawString(cellLines[i][line], font, XBrushes.Black, rect, format);
+                    mGraphics.DrawString(cellLines[i][line], font, pBrushes[i], rect, format);
                 }
                 x += pWidths[i];
             }

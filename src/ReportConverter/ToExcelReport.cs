@@ -461,7 +461,7 @@ namespace TorteBex.ReportConverter
             }
         }
 
-        private Color getColorFromViewer(string pStringColor)
+        internal static Color getColorFromViewer(string pStringColor)
         {
             Color fromViewer;
 
