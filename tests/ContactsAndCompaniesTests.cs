@@ -29,6 +29,7 @@ namespace TorteBex.Tests
                 new object[] { "No", "Mail", DBNull.Value, DBNull.Value, 11, 100m, new DateTime(2026, 12, 1), new DateTime(2026, 12, 3), 1 },
                 new object[] { "Ann", "Able", "ann@example.com", "Acme", 12, 200m, new DateTime(2026, 12, 2, 14, 0, 0), new DateTime(2026, 12, 5, 10, 0, 0), 2 },
                 new object[] { "Annie", "Able", "ANN@example.com", DBNull.Value, 13, 50.5m, new DateTime(2026, 12, 8), new DateTime(2026, 12, 9), 2 },
+                new object[] { "Bo", "Bell", "bo@example.com", DBNull.Value, 14, 75m, new DateTime(2026, 12, 10), new DateTime(2026, 12, 12), 3 },
                 new object[] { "Bo", "Bell", "bo@example.com", DBNull.Value, 14, 75m, new DateTime(2026, 12, 10), new DateTime(2026, 12, 12), 3 }));
 
             Report report = new CRM().CRMReport(new DateTime(2026, 12, 1, 9, 0, 0), new DateTime(2026, 12, 14));
@@ -36,8 +37,8 @@ namespace TorteBex.Tests
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal(new[] { "Guest First Name", "Guest Last name", "Email", "Booked By", "Room Nights", "No of Reservations", "Total Spent" }, section.Columns.Select(c => c.Text));
             // The stay without an email comes first, then one row per address with the first
-            // stay's names and the nights, stays and spend added up.
-            Assert.Equal(new[] { "No|Mail|||2|1|R 100.00", "Ann|Able|ann@example.com|Acme|4|2|R 250.50", "Bo|Bell|bo@example.com||2|1|R 75.00" }, Lines(section));
+            // stay's names and the nights, stays and spend added up, twin stays included.
+            Assert.Equal(new[] { "No|Mail|||2|1|R 100.00", "Ann|Able|ann@example.com|Acme|4|2|R 250.50", "Bo|Bell|bo@example.com||4|2|R 150.00" }, Lines(section));
             StandInCommand sent = Assert.Single(StandInServer.Commands);
             Assert.Equal(new DateTime(2026, 12, 1), sent.Parameters["@StartDate"].Value);
             Assert.Equal(new DateTime(2026, 12, 14, 23, 59, 59), sent.Parameters["@EndDate"].Value);
@@ -47,21 +48,28 @@ namespace TorteBex.Tests
         public void BirthdayAnniversary_WritesBothBlocks()
         {
             StandInServer.Answer("Birthdate IS NOT NULL", Table(new[] { "Firstname", "Lastname", "Birthdate", "EmailAddress" },
-                new object[] { "Ann", "Able", new DateTime(1980, 12, 3), "ann@example.com" }));
+                new object[] { "Ann", "Able", new DateTime(1980, 12, 30), "ann@example.com" }));
             StandInServer.Answer("AnniversaryDate IS NOT NULL", Table(new[] { "Firstname", "Lastname", "AnniversaryDate", "EmailAddress" },
                 new object[] { "Bo", "Bell", new DateTime(2001, 12, 10), DBNull.Value }));
 
-            Report report = new BirthdayAnniversary().BirthdayAnniversaryReport(new DateTime(2026, 12, 1), new DateTime(2026, 12, 14), true, true, 1);
+            Report report = new BirthdayAnniversary().BirthdayAnniversaryReport(new DateTime(2026, 12, 20), new DateTime(2027, 1, 5), true, true, 1);
 
             Assert.Equal("Birthdays & Anniversaries", report.Header);
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal(new[] { "First Name", "Birth date", "Age", "Email Address" }, section.Columns.Select(c => c.Text));
             Assert.Equal(new[]
             {
-                "Ann Able|" + new DateTime(1980, 12, 3) + "|" + (DateTime.Now.Year - 1980) + "|ann@example.com", "|||", "|||",
+                "Ann Able|30/12/1980|" + (DateTime.Now.Year - 1980) + "|ann@example.com", "|||", "|||",
                 "First Name|Anniversary Date|Years|Email Address", "Bo Bell|10/12/2001|" + (DateTime.Now.Year - 2001) + "|"
             }, Lines(section));
-            Assert.Equal(new DateTime(2026, 12, 14), StandInServer.Commands[1].Parameters["@End"].Value);
+            // A period over the year end matches by month and day from the start on, or up to the
+            // end.
+            foreach (StandInCommand sent in StandInServer.Commands)
+            {
+                AssertParses(sent.CommandText);
+                Assert.Contains(">= @Start OR ", sent.CommandText);
+                Assert.Equal(new object[] { 1220, 105 }, new[] { sent.Parameters["@Start"].Value, sent.Parameters["@End"].Value });
+            }
         }
 
         [Fact]
@@ -72,20 +80,21 @@ namespace TorteBex.Tests
                 new object[] { "Acme Tours", "Ann Able", 2, 1000m, 6 },
                 new object[] { "Acme Tours", "Ann Able", 1, 200m, 2 },
                 new object[] { "Best Travel", "Bo Bell", 4, 900m, 4 },
-                new object[] { "Cape Trips", "Cy Cole", 2, 3000m, 20 }));
+                new object[] { "Cape Trips", "Cy Cole", 2, 3000m, 20 },
+                new object[] { "Dune Lodge", "Di Dee", 1, 0m, 2 }));
 
             Report report = new TopTourOperators().GetTopTourOperatorReport(false, new DateTime(2026, 12, 1), new DateTime(2026, 12, 14), new List<TypeStruct> { new TypeStruct { TypeID = 4 }, new TypeStruct { TypeID = 6 } });
 
             Assert.Equal(new[] { "TOP BEDNIGHT PERFORMING", "TOP REVENUE PERFORMING", "TOP YIELD PERFORMING" }, report.Pages.Select(p => p.Name));
             Report.Section beds = report.Pages[0].Sections.Single();
             Assert.Equal(new[] { "BOOKING COMPANY", "PAX", "BEDS SOLD", "ROOMS SOLD", "TOTAL REVENUE", "YIELD / ACHIEVED RATE PER PERSON" }, beds.Columns.Select(c => c.Text));
-            // Totals of pax, beds, rooms and revenue; the average rate is the summed yields over
-            // the pax total.
-            string[] totals = { "|9|32|4|R 5,100.00|", "|||||", "||||Average Rate p/p|R 58.33" };
-            Assert.Equal(new[] { "Cape Trips|2|20|1|R 3,000.00|R 150.00", "Acme Tours|3|8|2|R 1,200.00|R 150.00", "Best Travel|4|4|1|R 900.00|R 225.00" }.Concat(totals), Lines(beds));
+            // Totals of pax, beds, rooms and revenue; the average rate is the total revenue over
+            // the pax total. The last company is listed though it earned nothing.
+            string[] totals = { "|10|34|5|R 5,100.00|", "|||||", "||||Average Rate p/p|R 510.00" };
+            Assert.Equal(new[] { "Cape Trips|2|20|1|R 3,000.00|R 150.00", "Acme Tours|3|8|2|R 1,200.00|R 150.00", "Best Travel|4|4|1|R 900.00|R 225.00", "Dune Lodge|1|2|1|R 0.00|R 0.00" }.Concat(totals), Lines(beds));
             Assert.Equal(new[] { "Cape Trips", "Acme Tours", "Best Travel" }, report.Pages[1].Sections.Single().Rows.Take(3).Select(r => r.Cells[0].Text));
             Assert.Equal(new[] { "Best Travel", "Cape Trips", "Acme Tours" }, report.Pages[2].Sections.Single().Rows.Take(3).Select(r => r.Cells[0].Text));
-            Assert.Equal(totals, Lines(report.Pages[2].Sections.Single()).Skip(3));
+            Assert.Equal(totals, Lines(report.Pages[2].Sections.Single()).Skip(4));
             string sql = Assert.Single(StandInServer.Commands).CommandText;
             Assert.Contains("R.ReservationTypeID <>" + (int)GarletorReservationTypes.ReservationTypes.Comp, sql);
             Assert.Contains("P.ProductTypeID IN (4 , 6 ))", sql);

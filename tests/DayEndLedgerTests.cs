@@ -72,12 +72,14 @@ namespace TorteBex.Tests
             var data = Data<DepositLedgerPrintingData, DepositLedgerRow>(new LedgerLabels { DpLabel = "All deposits", Date = "13/12/2026" },
                 new List<DepositLedgerRow>
                 {
-                    new DepositLedgerRow { FontBold = true, OBHeader = "Deposits held", CaptureDate = "12/12/2026", EffectiveDate = "13/12/2026", DR = "", CR = "500.00", Tag = new LedgerRowTag { Description = "DEP" } }
+                    new DepositLedgerRow { FontBold = true, OBHeader = "Deposits held", CaptureDate = "12/12/2026", EffectiveDate = "13/12/2026", DR = "", CR = "500.00", Tag = new LedgerRowTag { Description = "DEP" } },
+                    new DepositLedgerRow { OBHeader = "Closing balance", CR = "500.00", Tag = new LedgerRowTag() }
                 },
                 new List<DepositLedgerRow>
                 {
                     new DepositLedgerRow { Description = "Deposit Smith", CaptureDate = "12/12/2026", EffectiveDate = "13/12/2026", DR = "", CR = "500.00", SubRowDropDownName = "DEP", TransTypeID = tranType.Cash },
-                    new DepositLedgerRow { Description = "Deposit Jones", SubRowDropDownName = "OTHER", TransTypeID = tranType.Cash }
+                    new DepositLedgerRow { Description = "Deposit Jones", SubRowDropDownName = "OTHER", TransTypeID = tranType.Cash },
+                    new DepositLedgerRow { Description = "Unfiled", TransTypeID = tranType.Cash }
                 });
 
             Report report = new DepositLedger().doDepositLedgerPrint(data);
@@ -86,7 +88,8 @@ namespace TorteBex.Tests
             Assert.Equal(new[] { "Deposit Ledger for:All deposits", "Day-end Date:13/12/2026" }, report.Description);
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal(new[] { "Description", "Folio", "Capture Date", "Effective Date", "Dr", "Cr" }, section.Columns.Select(c => c.Text));
-            Assert.Equal(2, section.Rows.Count);
+            // A main row without a description takes no detail row without a name.
+            Assert.Equal(new[] { "Deposits held", "Deposit Smith", "Closing balance" }, section.Rows.Select(r => r.Cells[0].Text));
             Assert.Equal(new[] { "Deposits held", "", "12/12/2026", "13/12/2026", "", "500.00" }, Texts(section.Rows[0]));
             Assert.Equal(new[] { "Deposit Smith", "", "12/12/2026", "13/12/2026", "", "500.00" }, Texts(section.Rows[1]));
             Assert.Equal("green", section.Rows[1].Style.FontColor);
@@ -165,7 +168,7 @@ namespace TorteBex.Tests
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal("right", section.Rows[0].Cells[7].Style.Alignment);
             Assert.Equal("200.00", section.Rows[0].Cells[7].Text);
-            Assert.Equal(new[] { "R200.00", "R30.00", "R230.00", "R15", "R230.00" }, Texts(section.Rows[1]).Skip(7));
+            Assert.Equal(new[] { "R200.00", "R30.00", "R230.00", "15", "R230.00" }, Texts(section.Rows[1]).Skip(7));
         }
     }
 }

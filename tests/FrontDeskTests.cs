@@ -31,6 +31,12 @@ namespace TorteBex.Tests
             return pSection.Rows.Select(r => string.Join("|", Texts(r))).ToArray();
         }
 
+        internal static void AssertParses(string pSql)
+        {
+            new TSql160Parser(false).Parse(new StringReader(pSql), out IList<ParseError> errors);
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void BookingsAndCancellations_ListsBothBlocksWithTheirTotals()
         {
@@ -157,8 +163,7 @@ namespace TorteBex.Tests
             Assert.Contains("@EndDate AND IsChargeable = 1", sent.CommandText);
             Assert.Equal(day.AddDays(1).AddSeconds(-1), sent.Parameters["@EndDate"].Value);
             // The command is T-SQL, and the room-type subquery filters the table it joins.
-            new TSql160Parser(false).Parse(new StringReader(sent.CommandText), out IList<ParseError> errors);
-            Assert.Empty(errors);
+            AssertParses(sent.CommandText);
             Assert.Contains("WHERE GarletorProductTypes.ProductTypeType = 0)", sent.CommandText);
         }
     }

@@ -62,6 +62,8 @@ namespace TorteBex.Tests
             Report.Row expenses = section.Rows.Single(r => r.Cells[0].Text == "Expenses");
             Assert.Equal(new[] { "Expenses", "", "Laundry", "R -50.00" }, Texts(expenses).Take(4));
             Assert.True(expenses.Cells[2].Style.Bold && expenses.Cells[3].Style.Bold);
+            // A conference payment counts by the day of its effective date, as an accommodation one.
+            Assert.Contains(StandInServer.Commands, c => c.CommandText.Contains("IsConference=1) AND DATEADD(dd, 0, DATEDIFF(dd, 0, SdTransactions.DateEffective)) <= SdTransactions.BankDate"));
         }
 
         private static void queueLookups()

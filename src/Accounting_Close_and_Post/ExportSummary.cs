@@ -133,12 +133,13 @@ namespace TorteBex.Accounting_Close_and_Post
                                 r.Cells.Add(mBuilder.NewCell(subelement.BankDate, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                                 r.Cells.Add(mBuilder.NewCell(subelement.CaptureDate, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                                 // In this summary version, the currency symbol of the active venue
-                                // is prepended to every value from Excl. Tax through Total Credit
-                                // on sub-rows only. Main rows above show the raw values.
+                                // is prepended to every amount from Excl. Tax through Total Credit
+                                // (not the Tax %) on sub-rows only. Main rows above show the raw
+                                // values.
                                 r.Cells.Add(mBuilder.NewCell( GarletorCache.ActiveVenue.CurrencySymbol + subelement.ExclTax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                                 r.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + subelement.Tax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                                 r.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + subelement.InclTax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
-                                r.Cells.Add(mBuilder.NewCell( GarletorCache.ActiveVenue.CurrencySymbol + subelement.TaxPercentage, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
+                                r.Cells.Add(mBuilder.NewCell(subelement.TaxPercentage, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                                 r.Cells.Add(mBuilder.NewCell( GarletorCache.ActiveVenue.CurrencySymbol + subelement.TotalCredit, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
 
                                 rows.Add(r);

@@ -30,9 +30,10 @@ namespace TorteBex.Companies
                                                        , "The bank date is used to determine if the payment falls within the period selected."
                                                        , "The report lists all transactions per payment type for companies only." };
 
-            // mRow is not reset here, so a second call on the same instance starts below the rows
-            // already written.
+            // The cursors start again on the fresh sheet, so a second call on the same instance
+            // gives the same report.
             mCol = 1;
+            mRow = 1;
 
             decimal grandtotalamount = 0.000M;
             string PaymentAndAccountTypeJoinString = "";
@@ -64,9 +65,9 @@ namespace TorteBex.Companies
                     // account-type string so the trailing ORDER BY stays last.
                     grandtotalamount = grandtotalamount + getBankDateDetailsAmount(pStartDate, pEndDate, PaymentAndAccountTypeJoinString, PaymentTypeWhereString + PaymentAndAccountTypeWhereString, PaymentType.Name);
                 }
-                // A zero grand total prints no total row, which also hides a real total where
-                // positive and negative amounts cancel out.
-                if (grandtotalamount != 0)
+                // The total row follows any block written, even where positive and negative
+                // amounts cancel out; with no blocks, mRow is still 1 and no total is printed.
+                if (mRow > 1)
                 {
                     mExcelView.setRowFontBold(mRow);
                     mExcelView.setCellValue(mRow, 1, "Grand Total");

@@ -135,9 +135,9 @@ namespace TorteBex.Companies
                     // Rooms counts reservation rows, one per reservation in the group.
                     l_rooms++;
                 }
-                // The last group is added only when both beds and revenue are non-zero, a check
-                // the groups closed inside the loop do not get.
-                if ((l_beds != 0) && (l_rev != 0))
+                // The last group is added as the groups closed inside the loop are, whatever its
+                // beds and revenue.
+                if (!string.IsNullOrEmpty(l_prev_name))
                 {
                     companynarrary.Add(new TopTourOperatorStruct()
                     {
@@ -308,11 +308,11 @@ namespace TorteBex.Companies
                     mExcelView.setRowFontSize(mRow, 12);
                     mExcelView.setCellFontBold(mRow, c_col);
                     mExcelView.setCellValue(mRow, c_col, "Average Rate p/p");
-                    // The range covers the Yield column, the column after Revenue.
-                    string l_start = mExcelView.getCellName(tourops_set_start_row, c_col + 1);
-                    string l_end = mExcelView.getCellName(tourops_set_end_row, c_col + 1);
-                    // Divides summed yields by total Pax; for example yields of 100 and 200 over 3
-                    // guests give 100. A zero Pax total gives a spreadsheet division error.
+                    // The range covers the Revenue column.
+                    string l_start = mExcelView.getCellName(tourops_set_start_row, c_col);
+                    string l_end = mExcelView.getCellName(tourops_set_end_row, c_col);
+                    // Divides total revenue by total Pax; for example revenues of 100 and 200 over
+                    // 3 guests give 100. A zero Pax total gives a spreadsheet division error.
                     mExcelView.setCellFormula1(mRow, c_col + 1, "=SUM(" + l_start + ":" + l_end + ")/"+l_start_cell_name);
                     mExcelView.setBordersThin(mRow, (c_col), mRow, (c_col + 1), System.Drawing.Color.Black, ClosedXML.BorderSide.All);
                     mExcelView.setBorderOutside(mRow, (c_col), mRow, (c_col + 1), System.Drawing.Color.Black);

@@ -28,10 +28,11 @@ namespace TorteBex.Contact_And_Accounts
         public Report BirthdayAnniversaryReport(DateTime pStartDate, DateTime pEndDate, bool pBirthday, bool pAnniversary, int pSelectedViewOption)
         {
 
-            // A fresh sheet is made per call, but mRow and description are fields, so a second
-            // call on the same instance keeps counting rows and appends the description lines
-            // again.
+            // A fresh sheet is made per call, and the row cursor and description start again, so
+            // a second call on the same instance gives the same report.
             mExcelView = new ClosedXML("Birthdays & Anniversaries Report");
+            mRow = 0;
+            description.Clear();
 
             description.Add("Birthdays & Anniversaries");
             description.Add("This report generates a list of guests Birthdays & Anniversaries that fall between a user specified time period.");
@@ -113,9 +114,8 @@ namespace TorteBex.Contact_And_Accounts
             }
 
 
-            // The period shown on the converted report is the run time, not the chosen start and
-            // end dates.
-            return Converter.ConvertFromExcel(mExcelView, "Birthdays & Anniversaries", description,DateTime.Now,DateTime.Now);
+            // The period shown on the converted report is the chosen start and end dates.
+            return Converter.ConvertFromExcel(mExcelView, "Birthdays & Anniversaries", description,pStartDate,pEndDate);
         }
 
         //*******************************************************************************
@@ -124,24 +124,24 @@ namespace TorteBex.Contact_And_Accounts
 		{
 			try
 			{
-                // Matching is by day of year only, so the year of birth is ignored. A period that
-                // wraps the year end (for example 20 Dec to 5 Jan) gives a start day above the end
-                // day, and BETWEEN then matches nothing. Day numbers also shift by one after 28
-                // Feb in leap years.
-                string query = "SELECT Firstname,Lastname,Birthdate,EmailAddress FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdContacts") + " WHERE Birthdate IS NOT NULL AND (DATEPART(dayofyear, Birthdate) between DATEPART(dayofyear, @Start) and DATEPART(dayofyear, @End))";
+                // Matching is by month and day only (month * 100 + day), so the year of birth is
+                // ignored and leap years shift nothing. A period that wraps the year end (for
+                // example 20 Dec to 5 Jan) matches days from the start on OR up to the end.
+                int lStartDay = pStartDate.Month * 100 + pStartDate.Day, lEndDay = pEndDate.Month * 100 + pEndDate.Day;
+                string query = "SELECT Firstname,Lastname,Birthdate,EmailAddress FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdContacts") + " WHERE Birthdate IS NOT NULL AND (MONTH(Birthdate) * 100 + DAY(Birthdate) >= @Start " + (lStartDay > lEndDay ? "OR" : "AND") + " MONTH(Birthdate) * 100 + DAY(Birthdate) <= @End)";
 
                 List<DBParam> param = new List<DBParam>();
                 DBParam a = new DBParam();
                 a.Name = "@Start";
-                a.DBType = DbType.DateTime;
-                a.Value = pStartDate.Date;
+                a.DBType = DbType.Int32;
+                a.Value = lStartDay;
 
                 param.Add(a);
 
                 a = new DBParam();
                 a.Name = "@End";
-                a.DBType = DbType.DateTime;
-                a.Value = pEndDate.Date;
+                a.DBType = DbType.Int32;
+                a.Value = lEndDay;
 
                 param.Add(a);
 
@@ -156,10 +156,8 @@ namespace TorteBex.Contact_And_Accounts
                     mExcelView.setCellValue(mRow, 1, Utils.SQLObjectGetString(dr[0])
                     + " " + Utils.SQLObjectGetString(dr[1]));
 
-                    // Written with the default ToString, so the text follows the current culture
-                    // and includes a time part, unlike the dd/MM/yyyy text in the anniversary
-                    // block.
-                    mExcelView.setCellValue(mRow, 2, Utils.SQLObjectGetDateTime(dr[2]).ToString());
+                    // Written as dd/MM/yyyy text, as in the anniversary block.
+                    mExcelView.setCellValue(mRow, 2, Utils.SQLObjectGetDateTime(dr[2]).ToString("dd/MM/yyyy"));
 
                     // Age is the difference in calendar years from today's year, so it is the age
                     // reached this year. For example, born 1980, run in 2024, gives 44 even before
@@ -180,20 +178,21 @@ namespace TorteBex.Contact_And_Accounts
         {
             try
             {
-                string query = "SELECT Firstname,Lastname,AnniversaryDate,EmailAddress FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdContacts") + " WHERE AnniversaryDate IS NOT NULL AND (DATEPART(dayofyear, AnniversaryDate) between DATEPART(dayofyear, @Start) and DATEPART(dayofyear, @End))";
+                int lStartDay = pStartDate.Month * 100 + pStartDate.Day, lEndDay = pEndDate.Month * 100 + pEndDate.Day;
+                string query = "SELECT Firstname,Lastname,AnniversaryDate,EmailAddress FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdContacts") + " WHERE AnniversaryDate IS NOT NULL AND (MONTH(AnniversaryDate) * 100 + DAY(AnniversaryDate) >= @Start " + (lStartDay > lEndDay ? "OR" : "AND") + " MONTH(AnniversaryDate) * 100 + DAY(AnniversaryDate) <= @End)";
 
                 List<DBParam> param = new List<DBParam>();
                 DBParam a = new DBParam();
                 a.Name = "@Start";
-                a.DBType = DbType.DateTime;
-                a.Value = pStartDate.Date;
+                a.DBType = DbType.Int32;
+                a.Value = lStartDay;
 
                 param.Add(a);
 
                 a = new DBParam();
                 a.Name = "@End";
-                a.DBType = DbType.DateTime;
-                a.Value = pEndDate.Date;
+                a.DBType = DbType.Int32;
+                a.Value = lEndDay;
 
                 param.Add(a);
                 DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(query, param));

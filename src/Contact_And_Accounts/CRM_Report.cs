@@ -247,10 +247,11 @@ namespace TorteBex.Contact_And_Accounts
                     if (filteredArrayEmpty.Count > 0)
                     {
                         // The last emailed row marks where the loop ends and the final group is
-                        // flushed. An identical earlier row would match it too and stop the loop
-                        // early.
+                        // flushed. It is found by its position, as an identical earlier row would
+                        // equal it.
                         temp = filteredArrayEmpty.Last();
                     }
+                    int lRowsLeft = filteredArrayEmpty.Count;
 
 
                     // Walks the emailed rows in email order, summing nights, reservations and
@@ -258,6 +259,7 @@ namespace TorteBex.Contact_And_Accounts
                     // first row's names and booker, and starts a new one.
                     foreach (var item in filteredArrayEmpty)
                     {
+                        lRowsLeft--;
                         EmailNewLoop = item.Email;
 
                         if (newLoopStarted)
@@ -338,7 +340,7 @@ namespace TorteBex.Contact_And_Accounts
                             newLoopStarted = false;
                         }
 
-                        if (item.Equals(temp))
+                        if (lRowsLeft == 0 && item.Equals(temp))
                         {
                             crmLoop.RoomNights = RoomNightsCounter;
                             crmLoop.NoOfRes = NoOfReservationTemp.ToString();

@@ -68,16 +68,15 @@ namespace TorteBex.Day_End
                 mRow.Cells.Add(mBuilder.NewCell(mDepositLedgerRow.CR, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
                 retnlist.Add(mRow);
 
-                // Unlike the debtor and guest ledgers, there is no null check on Tag.Description
-                // here. So a main row with a null description picks up every detail row whose
-                // SubRowDropDownName is also null.
+                // As in the debtor and guest ledgers, a main row with a null Tag.Description gets
+                // no detail rows, not every detail row whose SubRowDropDownName is also null.
                 foreach (List<DepositLedgerRow> mDepositSubRow in mDepositSubRows)
                 {
                     foreach (DepositLedgerRow mSubDepositLedgerRow in mDepositSubRow)
                     {
                         // A detail row is printed once for each main row it matches. Detail rows
                         // that match no main row are never printed.
-                        if (mDepositLedgerRow.Tag.Description == mSubDepositLedgerRow.SubRowDropDownName)
+                        if (mDepositLedgerRow.Tag.Description != null && mDepositLedgerRow.Tag.Description == mSubDepositLedgerRow.SubRowDropDownName)
                         {
                             mRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, mSubDepositLedgerRow.FontBold, false, "", "", 0, 30);
                             mRow.Cells.Add(mBuilder.NewCell(mSubDepositLedgerRow.Description, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));

@@ -831,9 +831,9 @@ namespace TorteBex.Day_End
                     {
                         col = 3;
 
-                        // Unlike the accommodation test, this compares DateEffective with its time
-                        // part included.
-                        whereStr = " AND SdTransactions.PosTabID IS NULL AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND SdTransactions.DateEffective <= SdTransactions.BankDate AND SdTransactions.PaymentTypeID = " + pt.PaymentTypeID;
+                        // As in the accommodation test and the deposit test above, DateEffective is
+                        // compared by its day alone.
+                        whereStr = " AND SdTransactions.PosTabID IS NULL AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND DATEADD(dd, 0, DATEDIFF(dd, 0, SdTransactions.DateEffective)) <= SdTransactions.BankDate AND SdTransactions.PaymentTypeID = " + pt.PaymentTypeID;
                         getTaxAmount(pReconID, pPayByEff, pStart, pEnd, whereStr, out amountStru.ExclTax, out amountStru.Tax, out amountStru.InclTax);
                         if (amountStru.ExclTax != 0)
                         {
