@@ -38,9 +38,10 @@ namespace TorteBex
             Notes.Add("This report lists all Facilities or Services that have not been charged. Dates range across all time from system start and cannot be filtered");
 
 
-            // A fresh sheet is made on each call, but mRow is not reset, so a second call on the
-            // same instance starts writing below the rows of the first.
+            // A fresh sheet is made on each call, and the row cursor starts again, so a second
+            // call on the same instance writes from the top.
             mExcelView = new ClosedXML("Not Charged Options");
+            mRow = 0;
             
             // The header must be written first, because the data rows start on the row after the
             // one it leaves in mRow.
@@ -153,8 +154,7 @@ namespace TorteBex
                                " AND IsActive = "+ DatabaseHandler.SQLBoolean(true) +
                                " ORDER BY Room";
          
-            // mAddRow is the row actually written; mRow stays on the first data row, so the
-            // alignment calls all target that first row.
+            // mAddRow is the row written and aligned; mRow stays on the first data row.
             int mAddRow = 0;
 
             DataSet ds = DatabaseHandler.doQuery(lSQLQuery,"", Params);
@@ -168,13 +168,13 @@ namespace TorteBex
                 mCol = 1;
                 foreach (DataRow dr in dt.Rows)
                 {
-                    mExcelView.setCellAlignment(mRow, mCol, HorizontalAlignment.Left);
+                    mExcelView.setCellAlignment(mAddRow, mCol, HorizontalAlignment.Left);
                     mExcelView.setCellValue(mAddRow, mCol++,
                                             Utils.SQLObjectGetString(dr[0]));
-                    mExcelView.setCellAlignment(mRow, mCol, HorizontalAlignment.Left);
+                    mExcelView.setCellAlignment(mAddRow, mCol, HorizontalAlignment.Left);
                     mExcelView.setCellValue(mAddRow, mCol++,
                                           Utils.SQLObjectGetString(dr[1]));
-                    mExcelView.setCellAlignment(mRow, mCol, HorizontalAlignment.Left);
+                    mExcelView.setCellAlignment(mAddRow, mCol, HorizontalAlignment.Left);
                     mExcelView.setCellValue(mAddRow, mCol++,
                                         Utils.SQLObjectGetString(dr[2]));
                     mAddRow++;

@@ -50,7 +50,8 @@ namespace TorteBex.Tests
                 new object[] { 1190, "Suite", arrive, depart, "Brown", 2, 0, DBNull.Value, 0m, 0m, "Clerk A", "Phone", created, new DateTime(2026, 12, 5), "Changed plans", 500m, 6, 25m, 0m, 70m, 0m },
                 new object[] { 1191, "Suite", arrive, depart, "Green", 2, 0, DBNull.Value, 99m, 0m, "Clerk A", "Phone", created, DBNull.Value, "", 800m, 6, 0m, 0m, 0m, 0m }));
 
-            Report report = new BookingsAndCancellations().BookingsAndCancellationsReport(new DateTime(2026, 12, 1, 8, 0, 0), new DateTime(2026, 12, 14), false);
+            BookingsAndCancellations bookings = new BookingsAndCancellations();
+            Report report = bookings.BookingsAndCancellationsReport(new DateTime(2026, 12, 1, 8, 0, 0), new DateTime(2026, 12, 14), false);
 
             Report.Section section = Assert.Single(report.Sections);
             Assert.Equal("Bookings", section.Columns[0].Text);
@@ -71,6 +72,8 @@ namespace TorteBex.Tests
             Assert.Equal(2, StandInServer.Commands.Count);
             Assert.Equal(new DateTime(2026, 12, 1), StandInServer.Commands[0].Parameters["@StartDate"].Value);
             Assert.Equal(new DateTime(2026, 12, 14, 23, 59, 59), StandInServer.Commands[1].Parameters["@End"].Value);
+            // The same instance run again starts at the top with fresh totals.
+            Assert.Equal(Lines(section), Lines(bookings.BookingsAndCancellationsReport(new DateTime(2026, 12, 1, 8, 0, 0), new DateTime(2026, 12, 14), false).Sections.Single()));
         }
 
         [Fact]
@@ -125,8 +128,10 @@ namespace TorteBex.Tests
             string[] productColumns = { "Name", "Description", "Responsible_UserID" };
             StandInServer.Answer("SELECT DISTINCT GarletorProducts.Responsible_UserID", Table(new[] { "Responsible_UserID", "UserName" },
                 new object[] { 7, "AbleAnn" }, new object[] { 9, "BellBo" }));
+            // Two reservations share room 102 and the hall has one too: more rows than the three
+            // rooms counted.
             StandInServer.Answer("DateDepart>@Date1", Table(productColumns,
-                new object[] { "101 ", "Sea view", 7 }, new object[] { "102", "Garden", 9 }));
+                new object[] { "101 ", "Sea view", 7 }, new object[] { "102", "Garden", 9 }, new object[] { "102", "Garden", 9 }, new object[] { "Hall", "Main hall", 7 }));
             StandInServer.Answer("DateArrival=@Date1", Table(productColumns,
                 new object[] { "103", "Pool", 9 }, new object[] { "104", "Loft", DBNull.Value }));
             StandInServer.Answer("COUNT(ReservationID)", Table(new[] { "ProductID", "Count" },
@@ -138,7 +143,7 @@ namespace TorteBex.Tests
             Assert.Equal(new[] { "Stay Overs", "Ann Able", "Bo Bell" }, section.Columns.Take(3).Select(c => c.Text));
             Assert.Equal(new[]
             {
-                "|101 - Sea view|102 - Garden|", "|||", "Arrivals|||", "||103 - Pool|104 - Loft",
+                "|101 - Sea view|102 - Garden|", "|Hall - Main hall|102 - Garden|", "|||", "Arrivals|||", "||103 - Pool|104 - Loft",
                 "Available Products|||", "103|Pool||"
             }, Lines(section));
             string arrivals = StandInServer.Commands.Single(c => c.CommandText.Contains("DateArrival=@Date1")).CommandText;

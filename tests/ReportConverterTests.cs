@@ -119,7 +119,8 @@ namespace TorteBex.Tests
             {
                 TableData = new List<GarletorGLCodeRow>
                 {
-                    new GarletorGLCodeRow { Name = "Rooms", GLAccount = "00123", GLAccountDescription = "Room revenue", GLType = "I" }
+                    new GarletorGLCodeRow { Name = "Rooms", GLAccount = "00123", GLAccountDescription = "Room revenue", GLType = "I" },
+                    new GarletorGLCodeRow { Name = "Bar", GLAccount = null, GLAccountDescription = "Bar sales", GLType = "I" }
                 }
             };
 
@@ -133,6 +134,8 @@ namespace TorteBex.Tests
                 Assert.True(sheet.Cell("B2").Style.IncludeQuotePrefix);
                 Assert.Equal("Room revenue", sheet.Cell("C2").GetString());
                 Assert.Equal("I", sheet.Cell("D2").GetString());
+                // A mapping without an account leaves its cell empty and the row goes on.
+                Assert.Equal(new[] { "Bar", "", "Bar sales", "I" }, sheet.Row(3).Cells(1, 4).Select(c => c.GetString()));
             }
         }
 

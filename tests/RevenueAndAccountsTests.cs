@@ -194,6 +194,9 @@ namespace TorteBex.Tests
             Assert.Contains("SdInvoices.CancelDate >=@StartDate", sent.CommandText);
             Assert.Contains("AccountTypeID = " + (int)AccountType.Patron + " OR", sent.CommandText);
             Assert.Equal(new DateTime(2026, 12, 14, 23, 59, 59), sent.Parameters["@EndDate"].Value);
+            // With no date kind chosen the query has no date condition, and still parses.
+            new DetailedCancelledInvoices().DetailedCancelledInvoicesReport(new DateTime(2026, 12, 1), new DateTime(2026, 12, 14), false, false, false);
+            AssertParses(StandInServer.Commands.Last().CommandText);
         }
 
         [Fact]

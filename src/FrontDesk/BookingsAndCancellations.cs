@@ -30,9 +30,8 @@ namespace TorteBex.FrontDesk
         int mCancelledRow;
 
         /// <summary>
-        /// Running totals. They are reset between the bookings and cancellations blocks but not at
-        /// the start of a call, so reusing an instance carries the last cancellation totals into
-        /// the next bookings totals.
+        /// Running totals. They are reset at the start of a call and between the bookings and
+        /// cancellations blocks.
         /// </summary>
         private decimal mTotGuestBal;
         private decimal mTotCompanyBal;
@@ -57,9 +56,11 @@ namespace TorteBex.FrontDesk
                       " period. Start & End dates are inclusive");
 
 
-            // A fresh sheet is made on each call, but mRow is not reset, so a second call on the
-            // same instance starts lower on the sheet.
+            // A fresh sheet is made on each call, and the row cursor and totals start again, so a
+            // second call on the same instance gives the same report.
             mExcelView = new ClosedXML("Bookings And Cancellations");
+            mRow = 0;
+            mTotGuestBal = mTotCompanyBal = mTotAccVal = mTotConfVal = mTotExtrasVal = 0;
 
             printBookingsHeaderInfo();
             BookingsCancellations(pStartDate,pEndDate,pFilter);

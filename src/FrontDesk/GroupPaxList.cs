@@ -61,8 +61,8 @@ namespace TorteBex.FrontDesk
         }
 
         /// <summary>
-        /// Returns the rows built so far if anything throws; the exception is only logged, so a
-        /// failed query gives a partial or empty report rather than an error.
+        /// Anything that throws is logged and passed on, so a failed query gives an error rather
+        /// than a partial or empty report.
         /// </summary>
         private List<Report.Row> GetPaxListGroupReport(DateTime pStartdate, DateTime pEndDate)
         {
@@ -184,17 +184,20 @@ namespace TorteBex.FrontDesk
                     rows.Add(reportRow);
                 }
 
-                // Closes the last day group, which the loop never reaches. With no data rows this
-                // prints the sentinel date with zero totals.
-                reportRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
-                reportRow.Cells.Add(mBuilder.NewCell(currentDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
-                reportRow.Cells.Add(mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
-                reportRow.Cells.Add(mBuilder.NewCell(dayTotalPax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.center));
-                reportRow.Cells.Add(mBuilder.NewCell(dayTotalRN.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.center));
-                rows.Add(reportRow);
+                // Closes the last day group, which the loop never reaches. With no data rows there
+                // is no day group to close, and only the totals follow.
+                if (!isFirstRecord)
+                {
+                    reportRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
+                    reportRow.Cells.Add(mBuilder.NewCell(currentDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
+                    reportRow.Cells.Add(mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left));
+                    reportRow.Cells.Add(mBuilder.NewCell(dayTotalPax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.center));
+                    reportRow.Cells.Add(mBuilder.NewCell(dayTotalRN.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.center));
+                    rows.Add(reportRow);
 
-                reportRow = mBuilder.NewEmptyRow(4);
-                rows.Add(reportRow);
+                    reportRow = mBuilder.NewEmptyRow(4);
+                    rows.Add(reportRow);
+                }
 
                 // Grand totals sum every group row over all days, so a group staying three nights
                 // adds its pax three times.
@@ -209,6 +212,7 @@ namespace TorteBex.FrontDesk
             catch (Exception ex)
             {
                 SBase.Utils.WriteLog(ex, SBase.Utils.LogType.Hotel);
+                throw;
             }
             return rows;
         }

@@ -184,8 +184,8 @@ namespace TorteBex.FrontDesk
         #region private functions
         /// <summary>
         /// Returns product name, description and responsible user for reservations matching the
-        /// extra filter. The array is sized by counting active accommodation and venue products, so
-        /// more matching rows than that would overrun it; unused slots keep default values.
+        /// extra filter. The array is sized by counting active accommodation and venue products, and
+        /// grows to the row count where more rows match; unused slots keep default values.
         /// </summary>
         private ProductDetailsStruct[] getHouseKeepingDetails(DateTime pDate1, DateTime pDate2, String pWhereStr, String pOrderByStr)
         {
@@ -234,6 +234,8 @@ namespace TorteBex.FrontDesk
                 parameters.Add(param);
 
                 DataTable table = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(mSQLStr, parameters));
+                if (table.Rows.Count > retArry.Length)
+                    Array.Resize(ref retArry, table.Rows.Count);
                 foreach (DataRow rw in table.Rows)
                 {
 

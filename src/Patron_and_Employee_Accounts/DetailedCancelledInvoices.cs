@@ -29,7 +29,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
         #region Constructor
 		/// <summary>
 		/// Only the first true flag of pEffective, pCreated, pCancelled picks the date column
-		/// filtered on; with none set the query is built with an empty date condition after "AND".
+		/// filtered on; with none set the query has no date condition.
 		/// </summary>
 		public Report DetailedCancelledInvoicesReport(DateTime pStartDate, DateTime pEndDate,bool pEffective,bool pCreated,bool pCancelled)
 		{
@@ -97,15 +97,15 @@ namespace TorteBex.Patron_and_Employee_Accounts
 
 			if (mEffective)
 			{
-				vWhereDate = " SdInvoices.IssueDate >=@StartDate AND SdInvoices.IssueDate <=@EndDate ";
+				vWhereDate = " AND SdInvoices.IssueDate >=@StartDate AND SdInvoices.IssueDate <=@EndDate ";
 			}
 			else if (mCreated)
 			{
-				vWhereDate = " SdInvoices.DateCreated >=@StartDate AND SdInvoices.DateCreated  <=@EndDate ";
+				vWhereDate = " AND SdInvoices.DateCreated >=@StartDate AND SdInvoices.DateCreated  <=@EndDate ";
 			}
 			else if (mCancelled)
 			{
-				vWhereDate = "SdInvoices.CancelDate >=@StartDate  AND SdInvoices.CancelDate <=@EndDate ";
+				vWhereDate = " AND SdInvoices.CancelDate >=@StartDate  AND SdInvoices.CancelDate <=@EndDate ";
 			}
 
 			
@@ -122,7 +122,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
                     "SxInvoiceTransaction.Amount  FROM SdTransactions " +
                     "INNER JOIN SxInvoiceTransaction (NOLOCK) ON SxInvoiceTransaction.TransactionID = SdTransactions.TransactionID "+
                     "INNER JOIN SdInvoices (NOLOCK) ON SdInvoices.InvoiceID = SxInvoiceTransaction.InvoiceID " +
-                    pJoinStr + "WHERE SdInvoices.IsCancelled =  " + DatabaseHandler.SQLBoolean(pIsCancelled) + " AND "+ vWhereDate+
+                    pJoinStr + "WHERE SdInvoices.IsCancelled =  " + DatabaseHandler.SQLBoolean(pIsCancelled) + vWhereDate+
                     pWhereStr + (!pIsCancelled ? " AND SxInvoiceTransaction.IsCancelled = " + DatabaseHandler.SQLBoolean(false) : "") +
                     " ORDER BY SdInvoices.InvoiceID,SdTransactions.ProductID,SdTransactions.LevyID, SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
 

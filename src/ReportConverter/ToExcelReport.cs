@@ -44,8 +44,7 @@ namespace TorteBex.ReportConverter
 
         public void ExportGLCodesToExcel(GarletorGLCodesWeb pData)
         {
-            // Any failure is only logged. GetBytes then returns whatever part of the workbook was
-            // already written.
+            // Any failure is logged and passed on to the caller, who gets no part-written workbook.
             try
             {
                 mExcelView = new ClosedXML("GlCodes");
@@ -109,18 +108,19 @@ namespace TorteBex.ReportConverter
             catch (Exception ex)
             {
                 Utils.WriteLog(ex);
+                throw;
             }
 
         }
 
         /// <summary>
         /// Spaces are allowed. An empty string counts as all numbers, and so does a string made
-        /// only of spaces. A null value throws.
+        /// only of spaces. A null value does not, and leaves its cell empty.
         /// </summary>
         private bool isAllNumbers(string pValue)
         {
-            char[] x = pValue.ToCharArray();
-            bool isAllNumbers = true;
+            char[] x = (pValue ?? "").ToCharArray();
+            bool isAllNumbers = pValue != null;
 
             for (int l = 0; l < x.Length; l++)
             {
@@ -153,6 +153,7 @@ namespace TorteBex.ReportConverter
                 if (!mReport.HideDefaultPage)
                 {
                     printSections(mReport.Sections);
+                    adjustToContents();
                     printedOnce = true;
                 }
 

@@ -19,8 +19,7 @@ namespace TorteBex.Reservations
     {
         /// <summary>
         /// ClosedXML here is the project's own sheet wrapper; the type name only matches the
-        /// library's. mRow is never reset, so a second call on the same instance continues below
-        /// the previous output.
+        /// library's. mRow starts again on each call's fresh sheet.
         /// </summary>
         private ClosedXML mExcelView;
         private int mCol, mRow;
@@ -61,9 +60,8 @@ namespace TorteBex.Reservations
                 //Titles
 
                 mCol = 1;
-                // mRow starts at zero as a field default, so this increment puts the header on row
-                // 1.
-                mRow++;
+                // The header goes on row 1 of each call's fresh sheet.
+                mRow = 1;
                 mExcelView.setRowFontBold(mRow);
                 mExcelView.setColWidth(mCol, 8);
                 mExcelView.setCellValue(mRow, mCol, "Folio"); mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
