@@ -10,7 +10,7 @@ namespace TorteBex
     /// </summary>
     public static class HelperClass
     {
-        public static DataSet GetDataSet1(string pSql, string pArg2)
+        public static DataSet GetDataSet(string pSql, string pArg2)
         {
             return DatabaseHandler.doQuery(pSql, pArg2, new List<DBParam>());
         }
@@ -18,12 +18,12 @@ namespace TorteBex
         /// <summary>
         /// One table per result set, empty ones too.
         /// </summary>
-        public static DataSet GetDataSet2(string pSql, List<DBParam> pParams)
+        public static DataSet GetDataSet(string pSql, List<DBParam> pParams)
         {
             return DatabaseHandler.doQuery(pSql, "", pParams);
         }
 
-        public static DataSet GetDataSetStoredProcedure2(string pProcedureName, List<DBParam> pParams)
+        public static DataSet GetDataSetStoredProcedure(string pProcedureName, List<DBParam> pParams)
         {
             return DatabaseHandler.query(pProcedureName, CommandType.StoredProcedure, pParams);
         }

@@ -136,7 +136,7 @@ namespace TorteBex.Companies
                 paramSet.Value = pEndDate;
                 params_list.Add(paramSet);
 
-                DataTable dataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(l_sql_query_string, params_list));
+                DataTable dataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet(l_sql_query_string, params_list));
 
 
                 // EXCEL Cell Formatting

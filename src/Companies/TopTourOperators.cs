@@ -101,7 +101,7 @@ namespace TorteBex.Companies
             paramSet.Value = pEndDate.Date;
             params_list.Add(paramSet);
 
-            DataTable l_table = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sb.ToString(), params_list));
+            DataTable l_table = HelperClass.GetDataSetTable(HelperClass.GetDataSet(sb.ToString(), params_list));
 
             if ((l_table != null) && (l_table.Rows != null) && (l_table.Rows.Count > 0))
             {

@@ -145,7 +145,7 @@ namespace TorteBex.Contact_And_Accounts
 
                 param.Add(a);
 
-                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(query, param));
+                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet(query, param));
 
                 mExcelView.setColFormat(2, "dd/MM/yyyy");
 
@@ -195,7 +195,7 @@ namespace TorteBex.Contact_And_Accounts
                 a.Value = lEndDay;
 
                 param.Add(a);
-                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(query, param));
+                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet(query, param));
 
                 foreach (DataRow dr in results.Rows)
                 {

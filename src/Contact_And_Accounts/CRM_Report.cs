@@ -184,7 +184,7 @@ namespace TorteBex.Contact_And_Accounts
                 param.Add(a);
 
 
-                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(query, param));
+                DataTable results = HelperClass.GetDataSetTable(HelperClass.GetDataSet(query, param));
 
                 if (results != null && results.Rows != null && results.Rows.Count > 0)
                 {

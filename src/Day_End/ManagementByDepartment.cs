@@ -92,7 +92,7 @@ namespace TorteBex.Day_End
                 {
                     col = 1;
                     // Get Opening balance
-                    DataSet ds = HelperClass.GetDataSet1("SELECT OpeningBalance FROM SdSalesRecon WHERE SalesReconID = " + pReconID.ToString(), "");
+                    DataSet ds = HelperClass.GetDataSet("SELECT OpeningBalance FROM SdSalesRecon WHERE SalesReconID = " + pReconID.ToString(), "");
                     DataTable returnValue = HelperClass.GetDataSetTable(ds);
                     // If no reconciliation row is found, the opening balance stays zero.
                     if (returnValue.Rows.Count > 0)
@@ -1140,7 +1140,7 @@ namespace TorteBex.Day_End
                 dbParam.Value = pEndDate;
                 paramList.Add(dbParam);
 
-                DataSet ds = HelperClass.GetDataSet2(sql, paramList);
+                DataSet ds = HelperClass.GetDataSet(sql, paramList);
                 DataTable returnValue = HelperClass.GetDataSetTable(ds);
                 // SUM without GROUP BY returns a single row. If the table came back empty, the
                 // outputs would keep the zeros set at the top of the method.

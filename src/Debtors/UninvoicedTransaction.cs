@@ -110,7 +110,7 @@ namespace TorteBex.Debtors
                 // to mRow.
                 printActiveOutUninvoicedHeader();
                 lStartRow = mRow;
-                DataSet lDsActiveOutUninvoiced = HelperClass.GetDataSet1(lActiveOutUninvoiceSql, "");
+                DataSet lDsActiveOutUninvoiced = HelperClass.GetDataSet(lActiveOutUninvoiceSql, "");
                 foreach (DataRow Row in HelperClass.GetDataSetTable(lDsActiveOutUninvoiced).Rows)
                 {
                        lChargeAmount = SBase.Utils.SQLObjectGetDecimal(Row[7]);

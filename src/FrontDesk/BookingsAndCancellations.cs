@@ -378,7 +378,7 @@ namespace TorteBex.FrontDesk
             Param2.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
             Params.Add(Param2);
 
-            DataSet ds = HelperClass.GetDataSet2(lParams,Params);
+            DataSet ds = HelperClass.GetDataSet(lParams,Params);
             DataTable dt = HelperClass.GetDataSetTable(ds);
 
             //Cancelled
@@ -528,7 +528,7 @@ namespace TorteBex.FrontDesk
             Param22.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
             Params2.Add(Param22);
 
-            DataSet ds1 = HelperClass.GetDataSet2(lParams2, Params2);
+            DataSet ds1 = HelperClass.GetDataSet(lParams2, Params2);
             DataTable dt1 = HelperClass.GetDataSetTable(ds1);
             try
             {

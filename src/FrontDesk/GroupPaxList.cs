@@ -126,7 +126,7 @@ namespace TorteBex.FrontDesk
 
                 // Each table is one day's result set from the WHILE loop; days with no group
                 // reservations give empty tables and therefore no day group in the report.
-                foreach (DataTable dr in HelperClass.GetDataSet2(mSQL, parameters).Tables)
+                foreach (DataTable dr in HelperClass.GetDataSet(mSQL, parameters).Tables)
                 {
 
                     foreach (DataRow dw in dr.Rows)
@@ -142,7 +142,7 @@ namespace TorteBex.FrontDesk
                 #region Printing the Report
                 // Runs the whole batch a second time and discards the result; the rows printed
                 // come only from the list filled above.
-                HelperClass.GetDataSetTable(HelperClass.GetDataSet2(mSQL, parameters));
+                HelperClass.GetDataSetTable(HelperClass.GetDataSet(mSQL, parameters));
 
                 foreach (groupPaxDetails mPaxDetails in mGroupPaxList)
                 {

@@ -95,7 +95,7 @@ namespace TorteBex.FrontDesk
             param = new DBParam { Name = "@EndDate", DBType = DbType.DateTime, Value = pEndDate };
             parameters.Add(param);
 
-            DataTable table = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(commentsSQL, parameters));
+            DataTable table = HelperClass.GetDataSetTable(HelperClass.GetDataSet(commentsSQL, parameters));
                         
             // An empty result leaves only the heading row in the sheet.
             if (table != null && table.Rows.Count > 0)

@@ -233,7 +233,7 @@ namespace TorteBex.FrontDesk
                 param = new DBParam { Name = "@Date2", DBType = DbType.DateTime, Value = pDate2.Date };
                 parameters.Add(param);
 
-                DataTable table = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(mSQLStr, parameters));
+                DataTable table = HelperClass.GetDataSetTable(HelperClass.GetDataSet(mSQLStr, parameters));
                 if (table.Rows.Count > retArry.Length)
                     Array.Resize(ref retArry, table.Rows.Count);
                 foreach (DataRow rw in table.Rows)
@@ -279,7 +279,7 @@ namespace TorteBex.FrontDesk
                 param = new DBParam { Name = "@Date2", DBType = DbType.DateTime, Value = pStartDate };
                 parameters.Add(param);
 
-                foreach (DataRow rw in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(mSQLStr, parameters)).Rows)
+                foreach (DataRow rw in HelperClass.GetDataSetTable(HelperClass.GetDataSet(mSQLStr, parameters)).Rows)
                 {
                     retArry[recCount] = Utils.SQLObjectGetId(rw[0]);                   
                     recCount++;

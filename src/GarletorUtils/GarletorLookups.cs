@@ -84,7 +84,7 @@ namespace GarletorUtils
     {
         internal static IEnumerable<DataRow> Rows(string pSql, params DBParam[] pParams)
         {
-            return HelperClass.GetDataSetTable(HelperClass.GetDataSet2(pSql, pParams.ToList())).Rows.Cast<DataRow>().ToList();
+            return HelperClass.GetDataSetTable(HelperClass.GetDataSet(pSql, pParams.ToList())).Rows.Cast<DataRow>().ToList();
         }
 
         internal static string Name(string pSql, int pID)

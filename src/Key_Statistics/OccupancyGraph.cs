@@ -223,8 +223,8 @@ namespace TorteBex.Key_Statistics
                     // transaction query compare dates against this value.
                     lPram.Value = lDate.AddDays(lDay);
                     lDBParams.Add(lPram);
-                    DataTable lLastOccDataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSql, lDBParams));
-                    DataTable lDataT = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSqlT, lDBParams));
+                    DataTable lLastOccDataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet(lSql, lDBParams));
+                    DataTable lDataT = HelperClass.GetDataSetTable(HelperClass.GetDataSet(lSqlT, lDBParams));
                     lItemArray[lRow].mRooms = 0;
                     lItemArray[lRow].mAdults = 0;
                     lItemArray[lRow].mChild1 = 0;

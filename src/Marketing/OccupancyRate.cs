@@ -113,7 +113,7 @@ namespace TorteBex.Marketing
                     param.Value = pAccountID;
                     parameters.Add(param);
 
-                    DataTable rData = HelperClass.GetDataSetTable(HelperClass.GetDataSetStoredProcedure2("RateOccupancy", parameters));
+                    DataTable rData = HelperClass.GetDataSetTable(HelperClass.GetDataSetStoredProcedure("RateOccupancy", parameters));
                     foreach (DataRow dr in rData.Rows)
                     {
                         int RateNameID = SBase.Utils.SQLObjectGetId(dr[0]);

@@ -144,7 +144,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
             vTmpDBParam.Value = pEndDate;
             vParams.Add(vTmpDBParam);
 
-            vLocalDataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(vSelect, vParams));
+            vLocalDataTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet(vSelect, vParams));
                 
                 foreach(DataRow vRow in vLocalDataTable.Rows)
 				{

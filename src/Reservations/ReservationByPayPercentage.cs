@@ -202,7 +202,7 @@ namespace TorteBex.Reservations
                 lstParams.Add(Param);
 
                 // A null table skips the body and the totals row, leaving a header-only sheet.
-                DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sb.ToString(), lstParams));
+                DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet(sb.ToString(), lstParams));
                 if (dt != null)
                 {
                     StartRow = mRow;

@@ -149,7 +149,7 @@ namespace TorteBex.Reservations
                 Param.Value = pEndDate;
                 lstParams.Add(Param);
 
-                DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sb.ToString(), lstParams));
+                DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet(sb.ToString(), lstParams));
                 if (dt != null)
                 {
                     foreach (DataRow dr in dt.Rows)

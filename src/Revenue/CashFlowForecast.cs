@@ -263,7 +263,7 @@ namespace TorteBex.Revenue
 
                     if (i < 3) //Reservation rates are not calculated in this SP
                     {
-                        oData = HelperClass.GetDataSet2(sQuery, aParams);
+                        oData = HelperClass.GetDataSet(sQuery, aParams);
                         oTable = HelperClass.GetDataSetTable(oData);
 
                         rowTotal = mRow;
@@ -355,7 +355,7 @@ namespace TorteBex.Revenue
                             "AND SIT.TransactionID in (select T.TransactionID from SdTransactions T " + firstClause + ") AND SIT.IsCancelled = " + DatabaseHandler.SQLBoolean(false) + " " + "ORDER BY SIT.InvoiceID DESC) " + "GROUP BY ST1.InvoiceID " + "ORDER BY ST1.InvoiceID For XML PATH ('')), 4, 1000) [InvoiceID]," +
                             "(select ISNULL(SUM(T.Amount),0) from SdTransactions T " + firstClause + ") AS 'Balance'" +
                             "FROM " + GarletorCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) group by A.AccountID, A.Name HAVING (select SUM(T.Amount) from SdTransactions T " + firstClause + ")  <> 0 ORDER BY A.Name";
-                        oData = HelperClass.GetDataSet2(sQuery, aParams);
+                        oData = HelperClass.GetDataSet(sQuery, aParams);
                         oTable = HelperClass.GetDataSetTable(oData);
 
                         rowTotal = mRow;
