@@ -150,12 +150,7 @@ namespace TorteBex
             return mSheet.Cell(pRow, pCol).Address.ToString();
         }
 
-        public void setCellFormula1(int pRow, int pCol, string pFormula)
-        {
-            mSheet.Cell(pRow, pCol).FormulaA1 = pFormula;
-        }
-
-        public void setCellSumFormula1(int pRow, int pCol, string pFormula)
+        public void setCellFormula(int pRow, int pCol, string pFormula)
         {
             mSheet.Cell(pRow, pCol).FormulaA1 = pFormula;
         }
@@ -166,7 +161,7 @@ namespace TorteBex
         /// </summary>
         public void setCellSumFormula(int pRow, int pCol, int pFromRow, int pFromCol, int pToRow, int pToCol, int pArg7 = 0)
         {
-            setCellSumFormula1(pRow, pCol, "=SUM(" + getCellName(Math.Min(pFromRow, pToRow), Math.Min(pFromCol, pToCol)) + ":" + getCellName(Math.Max(pFromRow, pToRow), Math.Max(pFromCol, pToCol)) + ")");
+            setCellFormula(pRow, pCol, "=SUM(" + getCellName(Math.Min(pFromRow, pToRow), Math.Min(pFromCol, pToCol)) + ":" + getCellName(Math.Max(pFromRow, pToRow), Math.Max(pFromCol, pToCol)) + ")");
         }
         #endregion
 

@@ -313,7 +313,7 @@ namespace TorteBex.Companies
                     string l_end = mExcelView.getCellName(tourops_set_end_row, c_col);
                     // Divides total revenue by total Pax; for example revenues of 100 and 200 over
                     // 3 guests give 100. A zero Pax total gives a spreadsheet division error.
-                    mExcelView.setCellFormula1(mRow, c_col + 1, "=SUM(" + l_start + ":" + l_end + ")/"+l_start_cell_name);
+                    mExcelView.setCellFormula(mRow, c_col + 1, "=SUM(" + l_start + ":" + l_end + ")/"+l_start_cell_name);
                     mExcelView.setBordersThin(mRow, (c_col), mRow, (c_col + 1), System.Drawing.Color.Black, ClosedXML.BorderSide.All);
                     mExcelView.setBorderOutside(mRow, (c_col), mRow, (c_col + 1), System.Drawing.Color.Black);
 

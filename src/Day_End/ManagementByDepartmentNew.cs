@@ -1279,12 +1279,12 @@ namespace TorteBex.Day_End
 
             mExcelView.setCellValue(pHeaderRow, 2, pSubHeader);
 
-            mExcelView.setCellSumFormula1(pHeaderRow, 8, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 8) + ":" + mExcelView.getCellName(pLastRow, 8) + ")"));
-            mExcelView.setCellSumFormula1(pHeaderRow, 9, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 9) + ":" + mExcelView.getCellName(pLastRow, 9) + ")"));
-            mExcelView.setCellSumFormula1(pHeaderRow, 10, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 10) + ":" + mExcelView.getCellName(pLastRow, 10) + ")"));
+            mExcelView.setCellFormula(pHeaderRow, 8, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 8) + ":" + mExcelView.getCellName(pLastRow, 8) + ")"));
+            mExcelView.setCellFormula(pHeaderRow, 9, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 9) + ":" + mExcelView.getCellName(pLastRow, 9) + ")"));
+            mExcelView.setCellFormula(pHeaderRow, 10, ("=SUM(" + mExcelView.getCellName(pDataStartRow, 10) + ":" + mExcelView.getCellName(pLastRow, 10) + ")"));
 
-            mExcelView.setCellSumFormula1(pHeaderRow, mDRCol, ("=SUM(" + mExcelView.getCellName(pDataStartRow, mDRCol) + ":" + mExcelView.getCellName(pLastRow, mDRCol) + ")"));
-            mExcelView.setCellSumFormula1(pHeaderRow, mCRCol, ("=SUM(" + mExcelView.getCellName(pDataStartRow, mCRCol) + ":" + mExcelView.getCellName(pLastRow, mCRCol) + ")"));
+            mExcelView.setCellFormula(pHeaderRow, mDRCol, ("=SUM(" + mExcelView.getCellName(pDataStartRow, mDRCol) + ":" + mExcelView.getCellName(pLastRow, mDRCol) + ")"));
+            mExcelView.setCellFormula(pHeaderRow, mCRCol, ("=SUM(" + mExcelView.getCellName(pDataStartRow, mCRCol) + ":" + mExcelView.getCellName(pLastRow, mCRCol) + ")"));
         }
 
         /// <summary>

@@ -240,7 +240,7 @@ namespace TorteBex.Reservations
                         // Otherwise it is -payment/charge; for example, payment -250 against
                         // charge 1000 gives 25.00%.
                         string Formula = "=IF(" + "SUM(" + strAccomm + " = 0),0, IF(SUM(" + strConnAccomm + " = 0),0,SUM((" + (strAccomm + " / " + strConnAccomm) + ") * -1)))";
-                        mExcelView.setCellSumFormula1(mRow, mCol++, Formula);//Percentage
+                        mExcelView.setCellFormula(mRow, mCol++, Formula);//Percentage
 
                         //remarks
                         mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(dr[15])); //remarks
@@ -259,18 +259,18 @@ namespace TorteBex.Reservations
                     // 13, which the first SUM totals.
                     mCol = 12;
                     mExcelView.setCellValue(mRow, mCol++, "Total");
-                    mExcelView.setCellSumFormula1(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
+                    mExcelView.setCellFormula(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
                     mCol++;
 
                     //total conf charge
                     if (mInclConfRes)
                     {
-                        mExcelView.setCellSumFormula1(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
+                        mExcelView.setCellFormula(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
                         mCol++;
                     }
 
                     //total payment
-                    mExcelView.setCellSumFormula1(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
+                    mExcelView.setCellFormula(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
                     mCol++;
                     //Set Total Percentage
                     strAccomm = mExcelView.getCellName(mRow, indexTotPaymentx);
@@ -282,7 +282,7 @@ namespace TorteBex.Reservations
                     // summing row percentages. For example, total payments of -500 against 2000 in
                     // charges gives 25%.
                     string FormulaT = "=IF(" + strConnAccomm + "=0, 0, " + "SUM(" + strAccomm + "/" + strConnAccomm + ") * -1)";
-                    mExcelView.setCellSumFormula1(mRow, mCol, FormulaT);
+                    mExcelView.setCellFormula(mRow, mCol, FormulaT);
                 }
             }
             catch (Exception ex)

@@ -403,7 +403,7 @@ namespace TorteBex.Revenue
                         mExcelView.setRowFontSize(mRow, colCol);
                         mExcelView.setCellFontBold(mRow, colCol);
 
-                        mExcelView.setCellSumFormula1(mRow, colCol, intType);
+                        mExcelView.setCellFormula(mRow, colCol, intType);
                     }
                 }
 
