@@ -28,7 +28,7 @@ namespace TorteBex.Companies
                                                         , " and works out the contribution of each company’s value to the total."
                                                         , "As an example, you can now measure the effect a certain Booked By company has on your overall income over a period of time." };
 
-            List<TopTourOperatorStruct> companynarrary = new List<TopTourOperatorStruct>();
+            List<TopTourOperatorStruct> companyList = new List<TopTourOperatorStruct>();
 
             StringBuilder sb = new StringBuilder();
             // Each reservation row returns account name, agent name, guest count, non-rental
@@ -115,7 +115,7 @@ namespace TorteBex.Companies
                     if ((!string.IsNullOrEmpty(l_prev_name))
                             && (l_prev_name != Utils.SQLObjectGetString(dr[0])))
                     {
-                        companynarrary.Add(new TopTourOperatorStruct()
+                        companyList.Add(new TopTourOperatorStruct()
                         {
                             CompanyName = l_prev_name,
                             Pax = l_pax,
@@ -139,7 +139,7 @@ namespace TorteBex.Companies
                 // beds and revenue.
                 if (!string.IsNullOrEmpty(l_prev_name))
                 {
-                    companynarrary.Add(new TopTourOperatorStruct()
+                    companyList.Add(new TopTourOperatorStruct()
                     {
                         AgentName = l_agent,
                         CompanyName = l_prev_name,
@@ -151,7 +151,7 @@ namespace TorteBex.Companies
                     });
                 }
             }
-            if (!GarletorCache.ListIsNullOrEmpty<TopTourOperatorStruct>(companynarrary))
+            if (!GarletorCache.ListIsNullOrEmpty<TopTourOperatorStruct>(companyList))
             {
                 // Writes one sheet per ranking: the first reuses the active sheet and the others
                 // are added as sheets 2 and 3.
@@ -161,16 +161,16 @@ namespace TorteBex.Companies
                     switch (k)
                     {
                         case 0:
-                            companynarrary = companynarrary.OrderByDescending(D => D.Beds).ToList<TopTourOperatorStruct>();
+                            companyList = companyList.OrderByDescending(D => D.Beds).ToList<TopTourOperatorStruct>();
                             mExcelView.setActiveSheetName("TOP BEDNIGHT PERFORMING");
                             break;
                         case 1:
-                            companynarrary = companynarrary.OrderByDescending(D => D.Revenue).ToList<TopTourOperatorStruct>();
+                            companyList = companyList.OrderByDescending(D => D.Revenue).ToList<TopTourOperatorStruct>();
                             mExcelView.addSheet("TOP REVENUE PERFORMING");
                             mExcelView.setActiveSheet(2);
                             break;
                         case 2:
-                            companynarrary = companynarrary.OrderByDescending(D => D.Yield).ToList<TopTourOperatorStruct>();
+                            companyList = companyList.OrderByDescending(D => D.Yield).ToList<TopTourOperatorStruct>();
                             mExcelView.addSheet("TOP YIELD PERFORMING");
                             mExcelView.setActiveSheet(3);
                             break;
@@ -178,7 +178,6 @@ namespace TorteBex.Companies
                     #region format_table
                     // Each sheet restarts at row 1 because the cursors are shared across sheets.
                     mRow = 1;
-                    mCol = 1;
                     mCol = 1;
                     mExcelView.setRowFontSize(mRow, 12);
                     mExcelView.setRowHeight(mRow, 30);
@@ -229,27 +228,27 @@ namespace TorteBex.Companies
                     mCol++;
 
                     int tourops_set_start_row = mRow + 1;
-                    for (int i = 0; i < companynarrary.Count; i++)
+                    for (int i = 0; i < companyList.Count; i++)
                     {
                         mRow++;
                         mCol = 1;
                         mExcelView.setRowHeight(mRow, 15.75);
                         mExcelView.setRowFontSize(mRow, 12);
-                        mExcelView.setCellValue(mRow, mCol++, companynarrary[i].CompanyName);
-                        mExcelView.setCellValue(mRow, mCol++ ,companynarrary[i].Pax);
-                        mExcelView.setCellValue(mRow, mCol++, companynarrary[i].Beds);
-                        mExcelView.setCellValue(mRow, mCol++, companynarrary[i].Rooms);
+                        mExcelView.setCellValue(mRow, mCol++, companyList[i].CompanyName);
+                        mExcelView.setCellValue(mRow, mCol++ ,companyList[i].Pax);
+                        mExcelView.setCellValue(mRow, mCol++, companyList[i].Beds);
+                        mExcelView.setCellValue(mRow, mCol++, companyList[i].Rooms);
                         // Remembers the Revenue column so the average rate row can be placed under
                         // it.
                         c_col = mCol;
-                        mExcelView.setCellValue(mRow, mCol++, companynarrary[i].Revenue);
+                        mExcelView.setCellValue(mRow, mCol++, companyList[i].Revenue);
                         // Only the top-ranked row on each sheet is highlighted, from column 2
                         // through the Revenue column.
                         if (i == 0)
                         {
                             mExcelView.setRangeRowColor(mRow, 2, mCol, System.Drawing.Color.FromArgb(197, 224, 178));
                         }
-                        mExcelView.setCellValue(mRow, mCol++, companynarrary[i].Yield);
+                        mExcelView.setCellValue(mRow, mCol++, companyList[i].Yield);
                     }
 
                     int tourops_set_end_row = mRow;
