@@ -27,9 +27,9 @@ namespace TorteBex.Reservations
         /// <summary>
         /// Lists reservations arriving on or after pStartDate and departing on or before pEndDate,
         /// with accommodation, optional conference charge, payments and the share paid.
-        /// mInclConfRes adds a conference column and keeps conference reservations in the query.
+        /// pInclConfRes adds a conference column and keeps conference reservations in the query.
         /// </summary>
-        public Report ReservationByPayPercentageReport(System.DateTime pStartDate, DateTime pEndDate, bool mInclConfRes)
+        public Report ReservationByPayPercentageReport(System.DateTime pStartDate, DateTime pEndDate, bool pInclConfRes)
         {
             List<string> mFilter = new List<string>();
             string mReportName;
@@ -48,9 +48,9 @@ namespace TorteBex.Reservations
             // still point at the right cells when the conference column is left out.
             int indexTotAccommCharge = 0;
             int indexTotConfCharge = 0;
-            int indexTotPaymentx = 0;
-            string strAccomm = "";
-            string strConnAccomm = "";
+            int indexTotPayment = 0;
+            string strPayment = "";
+            string strConfAccomm = "";
 
 
             try
@@ -107,7 +107,7 @@ namespace TorteBex.Reservations
                 mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
                 mExcelView.setCellValue(mRow, mCol, "Accom Charge"); mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
                 //Add conf charge column
-                if (mInclConfRes)
+                if (pInclConfRes)
                 {
                     indexTotConfCharge = mCol;
                     mExcelView.setColWidth(mCol, 13);
@@ -116,7 +116,7 @@ namespace TorteBex.Reservations
                 }
                 // Payment sits at column 14, or at column 15 when the conference column is
                 // present; the data loop writes cells in the same order.
-                indexTotPaymentx = mCol;
+                indexTotPayment = mCol;
                 mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
                 mExcelView.setColWidth(mCol, 13);
                 mExcelView.setCellValue(mRow, mCol, "Payment"); mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
@@ -181,7 +181,7 @@ namespace TorteBex.Reservations
 
                 // Without the conference option, conference reservations are filtered out
                 // entirely, which matches the missing conference column.
-                if (!mInclConfRes)
+                if (!pInclConfRes)
                 {
                     sb.Append(" AND SdReservations.IsConference = " + DatabaseHandler.SQLBoolean(false));
                 }
@@ -224,7 +224,7 @@ namespace TorteBex.Reservations
                         mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(dr[10])); //Departure 
                         mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(dr[11])); //Adults + Children
                         mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(dr[12])); //Accomodation charge
-                        if (mInclConfRes)
+                        if (pInclConfRes)
                             mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(dr[13])); //Conference charge
 
                         //Total Payment
@@ -232,14 +232,14 @@ namespace TorteBex.Reservations
                         // The payment is written as text, with zero forced to "0.00".
                         mExcelView.setCellValue(mRow, mCol++, TotalPayment == 0 ? "0.00" : TotalPayment.ToString());
                         //Percentage calculations
-                        strAccomm = mExcelView.getCellName(mRow, indexTotPaymentx);
-                        strConnAccomm = mExcelView.getCellName(mRow, indexTotAccommCharge);
-                        if (mInclConfRes)
-                        { strConnAccomm = "(" + mExcelView.getCellName(mRow, indexTotConfCharge) + "+" + mExcelView.getCellName(mRow, indexTotAccommCharge) + ")"; }
+                        strPayment = mExcelView.getCellName(mRow, indexTotPayment);
+                        strConfAccomm = mExcelView.getCellName(mRow, indexTotAccommCharge);
+                        if (pInclConfRes)
+                        { strConfAccomm = "(" + mExcelView.getCellName(mRow, indexTotConfCharge) + "+" + mExcelView.getCellName(mRow, indexTotAccommCharge) + ")"; }
                         // Gives 0 when the payment or the charge is zero, which avoids #DIV/0!.
                         // Otherwise it is -payment/charge; for example, payment -250 against
                         // charge 1000 gives 25.00%.
-                        string Formula = "=IF(" + "SUM(" + strAccomm + " = 0),0, IF(SUM(" + strConnAccomm + " = 0),0,SUM((" + (strAccomm + " / " + strConnAccomm) + ") * -1)))";
+                        string Formula = "=IF(" + "SUM(" + strPayment + " = 0),0, IF(SUM(" + strConfAccomm + " = 0),0,SUM((" + (strPayment + " / " + strConfAccomm) + ") * -1)))";
                         mExcelView.setCellFormula(mRow, mCol++, Formula);//Percentage
 
                         //remarks
@@ -263,7 +263,7 @@ namespace TorteBex.Reservations
                     mCol++;
 
                     //total conf charge
-                    if (mInclConfRes)
+                    if (pInclConfRes)
                     {
                         mExcelView.setCellFormula(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
                         mCol++;
@@ -273,15 +273,15 @@ namespace TorteBex.Reservations
                     mExcelView.setCellFormula(mRow, mCol, "=SUM(" + mExcelView.getCellName(StartRow, mCol) + ":" + mExcelView.getCellName(FinalRow, mCol) + ")");
                     mCol++;
                     //Set Total Percentage
-                    strAccomm = mExcelView.getCellName(mRow, indexTotPaymentx);
-                    strConnAccomm = mExcelView.getCellName(mRow, indexTotAccommCharge);
-                    if (mInclConfRes)
-                    { strConnAccomm = "(" + mExcelView.getCellName(mRow, indexTotConfCharge) + "+" + mExcelView.getCellName(mRow, indexTotAccommCharge) + ")"; }
+                    strPayment = mExcelView.getCellName(mRow, indexTotPayment);
+                    strConfAccomm = mExcelView.getCellName(mRow, indexTotAccommCharge);
+                    if (pInclConfRes)
+                    { strConfAccomm = "(" + mExcelView.getCellName(mRow, indexTotConfCharge) + "+" + mExcelView.getCellName(mRow, indexTotAccommCharge) + ")"; }
 
                     // The total percentage is recalculated from the totals row rather than by
                     // summing row percentages. For example, total payments of -500 against 2000 in
                     // charges gives 25%.
-                    string FormulaT = "=IF(" + strConnAccomm + "=0, 0, " + "SUM(" + strAccomm + "/" + strConnAccomm + ") * -1)";
+                    string FormulaT = "=IF(" + strConfAccomm + "=0, 0, " + "SUM(" + strPayment + "/" + strConfAccomm + ") * -1)";
                     mExcelView.setCellFormula(mRow, mCol, FormulaT);
                 }
             }
