@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using SBase;
 using GarletorUtils;
 using GarletorUtils.Structs;
+using GarletorUtils.Enums;
 using ClosedXML;
 using DatabaseHandlers;
 
@@ -221,7 +222,7 @@ namespace TorteBex.Revenue
                         // non-Charge products, or rows with no product, where the matching total
                         // is non-zero. Accounts match by AccountID; contacts match only when both
                         // sides have no account.
-                        value += " INSERT INTO #Temp SELECT R.ReservationID,ST.AccountID,ST.ContactID,ST.PaymentTypeID,ISNULL(ST.Amount, 0) FROM SdReservations R WITH (NOLOCK) INNER JOIN SdTransactions ST WITH (NOLOCK) ON R.ReservationID = ST.ReservationID WHERE R.DateArrival >= @StartDate AND R.DateDepart <= @EndDate AND ST.PaymentTypeID IS" + (i == 0 ? "" : " NOT") + " NULL AND R.ReservationStatusID <> " + 5 + " AND R.ReservationStatusID <> " + 3 + " AND R.ReservationStatusID <> " + 4 + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND ST.Cancel_TransactionId IS NULL AND" + (i != 0 ? " (ST.ProductID IN (SELECT ProductID FROM GarletorProducts WITH(NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE GarletorProductTypes.ProductTypeType <> " + (int)GarletorProductTypeType.Charge + ")) OR ST.ProductID IS NULL)" : " ST.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.ProductTypeType = 0))") + (i == 0 ? " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL AND ((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID IS NULL AND ST.AccountID IS NULL) OR ( ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) = 0 AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.ProductID in (SELECT ProductID FROM GarletorProducts WITH (NOLOCK)WHERE ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE ProductTypeType = 0)) AND Cancel_TransactionId IS NULL AND((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID is null AND ST.AccountID is null) OR(ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) <> 0" : " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) " + "\tWHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND" + "(SdTransactions.ProductID IN" + "(SELECT ProductID FROM GarletorProducts WITH(NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE GarletorProductTypes.ProductTypeType <> " + (int)GarletorProductTypeType.Charge + ")) OR SdTransactions.ProductID IS NULL) AND " + "((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID IS NULL AND ST.AccountID IS NULL) OR ( ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) <> 0") + " GROUP BY R.ReservationID,ST.AccountID,ST.ContactID,ST.Amount,ST.PaymentTypeID ORDER BY R.ReservationID";
+                        value += " INSERT INTO #Temp SELECT R.ReservationID,ST.AccountID,ST.ContactID,ST.PaymentTypeID,ISNULL(ST.Amount, 0) FROM SdReservations R WITH (NOLOCK) INNER JOIN SdTransactions ST WITH (NOLOCK) ON R.ReservationID = ST.ReservationID WHERE R.DateArrival >= @StartDate AND R.DateDepart <= @EndDate AND ST.PaymentTypeID IS" + (i == 0 ? "" : " NOT") + " NULL AND R.ReservationStatusID <> " + (int)ReservationStatusTypes.Void + " AND R.ReservationStatusID <> " + (int)Globals.eReservationStatus.Out + " AND R.ReservationStatusID <> " + 4 + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND ST.Cancel_TransactionId IS NULL AND" + (i != 0 ? " (ST.ProductID IN (SELECT ProductID FROM GarletorProducts WITH(NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE GarletorProductTypes.ProductTypeType <> " + (int)GarletorProductTypeType.Charge + ")) OR ST.ProductID IS NULL)" : " ST.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.ProductTypeType = 0))") + (i == 0 ? " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL AND ((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID IS NULL AND ST.AccountID IS NULL) OR ( ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) = 0 AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.ProductID in (SELECT ProductID FROM GarletorProducts WITH (NOLOCK)WHERE ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE ProductTypeType = 0)) AND Cancel_TransactionId IS NULL AND((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID is null AND ST.AccountID is null) OR(ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) <> 0" : " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) " + "\tWHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND" + "(SdTransactions.ProductID IN" + "(SELECT ProductID FROM GarletorProducts WITH(NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE GarletorProductTypes.ProductTypeType <> " + (int)GarletorProductTypeType.Charge + ")) OR SdTransactions.ProductID IS NULL) AND " + "((SdTransactions.ContactID = ST.ContactID AND SdTransactions.AccountID IS NULL AND ST.AccountID IS NULL) OR ( ST.AccountID IS NOT NULL AND SdTransactions.AccountID = ST.AccountID))) <> 0") + " GROUP BY R.ReservationID,ST.AccountID,ST.ContactID,ST.Amount,ST.PaymentTypeID ORDER BY R.ReservationID";
                         // Once an account is set the contact is cleared, so all rows for one
                         // account group together and the balance subqueries match on the account
                         // alone.
@@ -246,8 +247,8 @@ namespace TorteBex.Revenue
                  ",DepositAmount,DepositPercentage,NoShow" +
                     (i == 0 ? "" : ",(SELECT SUM(Amount) FROM SdTransactions WITH(NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL AND ((SdTransactions.ContactID = tmp.ContactID AND SdTransactions.AccountID IS NULL AND tmp.AccountID IS NULL)" + typeClause + ")) AS 'Payments'") +
                  " FROM SdReservations R WITH (NOLOCK) INNER JOIN " + (i != 2 ? "#Temp" : "SdTransactions") + " tmp WITH (NOLOCK) ON R.ReservationID = tmp.ReservationID" +
-                    (i < 2 ? " WHERE R.DateArrival >= @StartDate AND R.DateDepart <= @EndDate AND tmp.PaymentTypeID IS" + (i == 0 ? "" : " NOT") + " NULL AND R.ReservationStatusID <> " + 5 + " AND R.ReservationStatusID <> " + 3 + " AND R.ReservationStatusID <> " + 4 + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) :
-                    " WHERE R.DateDepart <= GETDATE() AND (R.ReservationStatusID = " + 3 + " OR R.ReservationStatusID = " + 4 + ") AND R.IsConference = " + DatabaseHandler.SQLBoolean(false)) +
+                    (i < 2 ? " WHERE R.DateArrival >= @StartDate AND R.DateDepart <= @EndDate AND tmp.PaymentTypeID IS" + (i == 0 ? "" : " NOT") + " NULL AND R.ReservationStatusID <> " + (int)ReservationStatusTypes.Void + " AND R.ReservationStatusID <> " + (int)Globals.eReservationStatus.Out + " AND R.ReservationStatusID <> " + 4 + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) :
+                    " WHERE R.DateDepart <= GETDATE() AND (R.ReservationStatusID = " + (int)Globals.eReservationStatus.Out + " OR R.ReservationStatusID = " + 4 + ") AND R.IsConference = " + DatabaseHandler.SQLBoolean(false)) +
                     " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) +
                     (i == 0 ? " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL AND ((SdTransactions.ContactID = tmp.ContactID AND SdTransactions.AccountID IS NULL AND tmp.AccountID IS NULL) OR ( tmp.AccountID IS NOT NULL AND SdTransactions.AccountID = tmp.AccountID))) = 0 AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.ProductID in (SELECT ProductID FROM GarletorProducts WITH (NOLOCK)WHERE ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE ProductTypeType = 0)) AND Cancel_TransactionId IS NULL AND((SdTransactions.ContactID = tmp.ContactID AND SdTransactions.AccountID is null AND tmp.AccountID is null)" + typeClause + ")) <> 0" :
                     (i == 1 ? " AND (SELECT isnull(SUM(Amount),0) FROM SdTransactions WITH (NOLOCK) " + "\tWHERE SdTransactions.ReservationID = R.ReservationID AND SdTransactions.Cancel_TransactionId IS NULL AND" + "(SdTransactions.ProductID IN" + "(SELECT ProductID FROM GarletorProducts WITH(NOLOCK) WHERE GarletorProducts.ProductTypeID in (SELECT ProductTypeID FROM GarletorProductTypes WITH(NOLOCK) WHERE GarletorProductTypes.ProductTypeType <> " + (int)GarletorProductTypeType.Charge + ")) OR SdTransactions.ProductID IS NULL) AND " +
@@ -359,7 +360,7 @@ namespace TorteBex.Revenue
                         oTable = HelperClass.GetDataSetTable(oData);
 
                         rowTotal = mRow;
-                        string intType;
+                        string grandTotalFormula;
                         foreach (DataRow oRow in oTable.Rows)
                         {
                             if (GarletorCache.IsZero(SBase.Utils.SQLObjectGetDecimal(oRow[2])) == false)
@@ -388,22 +389,22 @@ namespace TorteBex.Revenue
                         mRow++;
                         // Builds "=SUM( a , b , ... )" from the four section total cells, giving
                         // the grand total.
-                        intType = "=SUM( ";
+                        grandTotalFormula = "=SUM( ";
                         for (int c = 0; c < sumCells.Count; c++)
                         {
                             if (c > 0)
                             {
-                                intType += " , ";
+                                grandTotalFormula += " , ";
                             }
-                            intType += mExcelView.getCellName(sumCells[c], colCol);
+                            grandTotalFormula += mExcelView.getCellName(sumCells[c], colCol);
                         }
-                        intType += " )";
+                        grandTotalFormula += " )";
                         mExcelView.setBorders(mRow, colCol, mRow, colCol, Color.Black, ClosedXML.BorderSide.Bottom);
                         mExcelView.setBordersThin(mRow, colCol, mRow, colCol, Color.Black, ClosedXML.BorderSide.Top);
                         mExcelView.setRowFontSize(mRow, colCol);
                         mExcelView.setCellFontBold(mRow, colCol);
 
-                        mExcelView.setCellFormula(mRow, colCol, intType);
+                        mExcelView.setCellFormula(mRow, colCol, grandTotalFormula);
                     }
                 }
 
