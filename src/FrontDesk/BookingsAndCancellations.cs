@@ -226,13 +226,13 @@ namespace TorteBex.FrontDesk
         void BookingsCancellations(DateTime pStartDate,
                                        DateTime pEndDate, Boolean pFilter)
         {
-            string lParams = "";
-            string lParams2 = "";
+            string lBookingsSql = "";
+            string lCancellationsSql = "";
             string lSharedDB =
                               GarletorCache.GetSharedTableName("SdContacts");
 
             //Bookings
-            lParams = "SELECT " +
+            lBookingsSql = "SELECT " +
                       " SdReservations.ReservationID, " +
                       " (SELECT Description from GarletorProducts (NOLOCK)  where ProductID = SdReservations.ProductID) as Description, " + 
              " SdReservations.DateArrival," +
@@ -340,15 +340,15 @@ namespace TorteBex.FrontDesk
             // Bookings are matched on creation date unless pFilter switches to arrival. The ORDER
             // BY below follows the same column.
             if (pFilter)
-                lParams = lParams +
+                lBookingsSql = lBookingsSql +
                           "SdReservations.DateArrival>=@StartDate AND SdReservations.DateArrival<=@EndDate";
             else
-                lParams = lParams +
+                lBookingsSql = lBookingsSql +
                           "SdReservations.DateCreated>=@StartDate AND SdReservations.DateCreated<=@EndDate";
 
             // No-shows, conference-room reservations and the NONREF status are left out of both
             // blocks.
-            lParams = lParams + " AND SdReservations.NoShow ="
+            lBookingsSql = lBookingsSql + " AND SdReservations.NoShow ="
                               + DatabaseHandler.SQLBoolean(false) +
                               " AND SdReservations.IsConfRoom =" +
                               DatabaseHandler.SQLBoolean(false) +
@@ -356,9 +356,9 @@ namespace TorteBex.FrontDesk
                               (int)Client.ResStatuses.NONREF;
 
             if (pFilter)
-                lParams = lParams + " ORDER BY SdReservations.DateArrival ASC";
+                lBookingsSql = lBookingsSql + " ORDER BY SdReservations.DateArrival ASC";
             else
-                lParams = lParams + " ORDER BY SdReservations.DateCreated ASC";
+                lBookingsSql = lBookingsSql + " ORDER BY SdReservations.DateCreated ASC";
 
 
             var Params = new List<DBParam>();
@@ -378,12 +378,12 @@ namespace TorteBex.FrontDesk
             Param2.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
             Params.Add(Param2);
 
-            DataSet ds = HelperClass.GetDataSet(lParams,Params);
+            DataSet ds = HelperClass.GetDataSet(lBookingsSql,Params);
             DataTable dt = HelperClass.GetDataSetTable(ds);
 
             //Cancelled
 
-            lParams2 = "SELECT " + 
+            lCancellationsSql = "SELECT " + 
                      "SdReservations.ReservationID, " +
                      " (SELECT Description from GarletorProducts (NOLOCK)  where ProductID = SdReservations.ProductID) as Description, " + 
              " SdReservations.DateArrival," +
@@ -490,15 +490,15 @@ namespace TorteBex.FrontDesk
             // Cancellations are matched on cancel date unless pFilter switches to arrival date.
             // Only inactive reservations are included.
             if (pFilter)
-                lParams2 = lParams2 + 
+                lCancellationsSql = lCancellationsSql + 
                     "SdReservations.DateArrival>=@Start AND " +
                     "SdReservations.DateArrival<=@End";
             else
-                lParams2 = lParams2 +
+                lCancellationsSql = lCancellationsSql +
                     "SdReservations.CancelDate>=@Start AND " +
                     "SdReservations.CancelDate<=@End";
 
-            lParams2 = lParams2 + " AND SdReservations.IsActive =" + 
+            lCancellationsSql = lCancellationsSql + " AND SdReservations.IsActive =" + 
                       DatabaseHandler.SQLBoolean(false) +
                       " AND SdReservations.NoShow = " 
                       + DatabaseHandler.SQLBoolean(false) +
@@ -508,9 +508,9 @@ namespace TorteBex.FrontDesk
                       (int)Client.ResStatuses.NONREF;
 
             if (pFilter)
-                lParams2 = lParams2 + " ORDER BY SdReservations.DateArrival ASC";
+                lCancellationsSql = lCancellationsSql + " ORDER BY SdReservations.DateArrival ASC";
             else
-                lParams2 = lParams2 + " ORDER BY SdReservations.CancelDate ASC";
+                lCancellationsSql = lCancellationsSql + " ORDER BY SdReservations.CancelDate ASC";
 
             // These parameters are named @Start and @End, unlike the bookings query, because each
             // query is run with its own parameter list.
@@ -528,7 +528,7 @@ namespace TorteBex.FrontDesk
             Param22.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
             Params2.Add(Param22);
 
-            DataSet ds1 = HelperClass.GetDataSet(lParams2, Params2);
+            DataSet ds1 = HelperClass.GetDataSet(lCancellationsSql, Params2);
             DataTable dt1 = HelperClass.GetDataSetTable(ds1);
             try
             {
