@@ -18,7 +18,7 @@ namespace TorteBex.Accounting_Close_and_Post
         /// Builds the detail report for one closed export period. The header states the date range,
         /// and a single section holds the debtor rows, each followed by its matching sub-rows.
         /// </summary>
-        public Report doExportDetailPrint(int pExportID, GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pGuestLedgerPrintingData)
+        public Report doExportDetailPrint(int pExportID, GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pExportPrintingData)
         {            
             try
             {
@@ -64,7 +64,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 // Rows are appended in the order LoadData produces them: each main row, then its
                 // sub-rows.
-                section.Rows.AddRange(LoadData(pGuestLedgerPrintingData));
+                section.Rows.AddRange(LoadData(pExportPrintingData));
                 reportBase.AddSection(section);
                 return reportBase;
             }
@@ -80,17 +80,17 @@ namespace TorteBex.Accounting_Close_and_Post
         /// it every sub-row whose drop-down name matches that row's tag. An empty Rows list yields
         /// an empty section.
         /// </summary>
-        List<Report.Row> LoadData(GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pGuestLedgerPrintingData, bool subrow = false)
+        List<Report.Row> LoadData(GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pExportPrintingData, bool subrow = false)
         {
             List<Report.Row> rows = new List<Report.Row>();
           
             
-            List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow> items = pGuestLedgerPrintingData.itemData.Rows;
+            List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow> items = pExportPrintingData.itemData.Rows;
           
             Report.Row r;
             // Sub-rows are supplied separately from the main rows as a list of groups. They are
             // tied to debtor rows only through the name match below.
-            List<List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow>> subItems = pGuestLedgerPrintingData.SubItemData;
+            List<List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow>> subItems = pExportPrintingData.SubItemData;
             foreach (GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow element in items)
             {
                 // The row's boldness comes from the data row's FontBold flag. Sub-rows below are

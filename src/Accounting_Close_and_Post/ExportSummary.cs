@@ -18,7 +18,7 @@ namespace TorteBex.Accounting_Close_and_Post
         /// Builds the summary report for one closed export period. It has the same header and
         /// columns as the detail report, but the row formatting differs in LoadData.
         /// </summary>
-        public Report doExportSummaryPrint(int pExportID, GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pGuestLedgerPrintingData)
+        public Report doExportSummaryPrint(int pExportID, GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pExportPrintingData)
         {
             
             try
@@ -60,7 +60,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 section.Columns.Add(mBuilder.NewColumn("Tax %", true, false, "", "", 0, 0, 90, 0, ReportBuilder.HorizontalAlignment.right));
                 section.Columns.Add(mBuilder.NewColumn("Total Credit", true, false, "", "", 0, 0, 90, 0, ReportBuilder.HorizontalAlignment.right));
 
-                section.Rows.AddRange(LoadData(pGuestLedgerPrintingData));
+                section.Rows.AddRange(LoadData(pExportPrintingData));
                 reportBase.AddSection(section);
                 return reportBase;
             }
@@ -74,15 +74,15 @@ namespace TorteBex.Accounting_Close_and_Post
         /// Produces each main row followed by its matching sub-rows. An empty Rows list yields no
         /// rows, and SubItemData is then never read.
         /// </summary>
-        List<Report.Row> LoadData(GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pGuestLedgerPrintingData, bool subrow = false)
+        List<Report.Row> LoadData(GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportPrintingData pExportPrintingData, bool subrow = false)
         {
             List<Report.Row> rows = new List<Report.Row>();
-            List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow> items = pGuestLedgerPrintingData.itemData.Rows;
+            List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow> items = pExportPrintingData.itemData.Rows;
          
           
 
             Report.Row r;
-            List<List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow>> subItems = pGuestLedgerPrintingData.SubItemData;
+            List<List<GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow>> subItems = pExportPrintingData.SubItemData;
             foreach (GarletorUtils.DayEndAnalysisClass.AccountingSummaryExportRow element in items)
             {
                 // FontBold on the data row decides whether the main row prints in bold.
