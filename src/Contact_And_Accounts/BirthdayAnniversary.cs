@@ -19,8 +19,6 @@ namespace TorteBex.Contact_And_Accounts
 
         private int mRow;
         private int mCol;
-        private DateTime mStartDate;
-        private DateTime mEndDate;
         private ClosedXML mExcelView;
         private List<string> description = new List<string>();
 

@@ -59,8 +59,7 @@ namespace TorteBex.Day_End
 
                 TaxAmountStruct amountStru = new TaxAmountStruct();
 
-                ClosedXML exlDoc = null;
-                exlDoc = new ClosedXML("Manage by Department");
+                ClosedXML exlDoc = new ClosedXML("Manage by Department");
                 exlDoc.setPageOrientation(true);
 
                 exlDoc.setColWidth(col, 20);

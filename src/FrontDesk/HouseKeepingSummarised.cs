@@ -302,8 +302,7 @@ namespace TorteBex.FrontDesk
             // Starts from mRow, which callers set equal to pStartRow, so with no matches the
             // caller's row is returned unchanged.
             int row = mRow, recCount = 0;
-            ProductDetailsStruct[] prodDetails = null;          
-            prodDetails = getHouseKeepingDetails(pStartDate, pStartDate, pWhereStr, pOrderByStr);
+            ProductDetailsStruct[] prodDetails = getHouseKeepingDetails(pStartDate, pStartDate, pWhereStr, pOrderByStr);
 
             if (pRespUsers != null)
             {

@@ -52,8 +52,6 @@ namespace TorteBex.Key_Statistics
             // days plus 1, so 3 slots.
             mEndDate = pEndDate.AddDays(1).AddSeconds(-1);
             mCol = mRow = 1;
-            List<string> lCaption = new List<string>();
-            lCaption.Add("Occupancy Graph");
             mExcelView = new ClosedXML("OccupancyGraph");
             mViewOnly = false;
             printOccInfo(pOccGraphStruct.ProductTypes, pOccGraphStruct);
